@@ -251,7 +251,7 @@ namespace dive
 
 		static Conf()
 		{
-			_appFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+			_appFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 			UserFolder = _appFolder;
 
 			_confFile = Path.Combine(UserFolder, _confName);

@@ -3297,7 +3297,7 @@ namespace dive
                                     if (Twitter.AbortThread)
                                     {
                                         Twitter.AbortThread = false;
-                                        throw new ThreadAbortException();
+                                        Thread.CurrentThread.Abort();
                                     }
                                     b = (byte)s.ReadByte();
                                     if (b != 13)

@@ -9,6 +9,7 @@ using System.Xml;
 using System.Reflection;
 using Microsoft.WindowsCE.Forms;
 using Microsoft.WindowsMobile.Forms;
+using Message = Microsoft.WindowsCE.Forms.Message;
 
 namespace dive
 {
@@ -106,7 +107,7 @@ namespace dive
             txSend.Focus();
 
             // 送信バックアップファイルのパス名をセットしておく
-            _sendBackupFile = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase), _sendBackupName);
+            _sendBackupFile = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), _sendBackupName);
 
             // テーマ設定
             plMain.BackColor = Conf.CurrentTheme.BackgroundColor;

@@ -2291,15 +2291,15 @@ namespace dive
                 // unchanged as the client name.
                 Match mc = Regex.Match(status.Source, "<a( href=\"(?<href>[^\"]*)\"| rel=\"[^\"]*\")+>(?<client>.+)</a>", RegexOptions.Singleline);
                 string client = "";
-                string url = "";
+                string clientUrl = "";
                 if (mc.Success)
                 {
                     try
                     {
                         client = mc.Groups["client"].Value;
-                        url = mc.Groups["href"].Value;
+                        clientUrl = mc.Groups["href"].Value;
                         status.ClientName = client;
-                        status.ClientUrl = url;
+                        status.ClientUrl = clientUrl;
                     }
                     catch
                     {

@@ -193,11 +193,11 @@ namespace dive
         public FormSearch()
         {
             InitializeComponent();
-            this.btSearch.Text = global::Language.GetString("Search", "SEARCH");
-            this.mnTwitter.Text = global::Language.GetString("Word", "TWITTER");
-            this.miSearchTextBox.Text = global::Language.GetString("Search", "SEARCH_STRING");
-            this.mnAddBookmark.Text = global::Language.GetString("Word", "ADD_SEARCHSTRING_TO_BOOKMARKS");
-            this.mnClose.Text = global::Language.GetString("Word", "CLOSE");
+            this.btSearch.Text = Language.GetString("Search", "SEARCH");
+            this.mnTwitter.Text = Language.GetString("Word", "TWITTER");
+            this.miSearchTextBox.Text = Language.GetString("Search", "SEARCH_STRING");
+            this.mnAddBookmark.Text = Language.GetString("Word", "ADD_SEARCHSTRING_TO_BOOKMARKS");
+            this.mnClose.Text = Language.GetString("Word", "CLOSE");
             this._images = new Dictionary<string, Image>();
             this.plMain.BackColor = Conf.CurrentTheme.BackgroundColor;
 
@@ -354,7 +354,7 @@ namespace dive
                 {
                     cursor = (this.lsResult.Items[idxMore] as ListBoxExRowMore);
                     cursor.ProgressValue = 0;
-                    cursor.Text = global::Language.GetString("Word", "MORE");
+                    cursor.Text = Language.GetString("Word", "MORE");
                     this.lsResult.SelectedIndex = -1;
                 }
 
@@ -375,7 +375,7 @@ namespace dive
             if (idxMore != -1)
             {
                 cursor = this.lsResult.Items[idxMore] as ListBoxExRowMore;
-                cursor.Text = global::Language.GetString("Word", "GETTING");
+                cursor.Text = Language.GetString("Word", "GETTING");
 
                 //'More' or 'Getting' chage cursor
                 if (this.lsResult.Items[idxMore].Id == "MORE")
@@ -413,7 +413,7 @@ namespace dive
                 // The first search has no rows to take a cursor from. A GETTING placeholder with
                 // cursor "0" is put at the top, and idxMore becomes 0, so the results are inserted
                 // at the top.
-                cursor = new ListBoxExRowMore(global::Language.GetString("Word", "GETTING"));
+                cursor = new ListBoxExRowMore(Language.GetString("Word", "GETTING"));
 
                 cursor.Id = "GETTING";
                 cursor.Cursor = "0";
@@ -542,11 +542,11 @@ namespace dive
                                     }
                                 }
 
-                                this.lsResult.Items.Insert(0, new ListBoxExRowMore(global::Language.GetString("Word", "NEW_TWEETS")));
+                                this.lsResult.Items.Insert(0, new ListBoxExRowMore(Language.GetString("Word", "NEW_TWEETS")));
                                 (this.lsResult.Items[0] as ListBoxExRowMore).Id = "GETTING";
                                 (this.lsResult.Items[0] as ListBoxExRowMore).Cursor = since_id.ToString();
 
-                                this.lsResult.Items.Add(new ListBoxExRowMore(global::Language.GetString("Word", "MORE")));
+                                this.lsResult.Items.Add(new ListBoxExRowMore(Language.GetString("Word", "MORE")));
                                 (this.lsResult.Items[this.lsResult.Items.Count - 1] as ListBoxExRowMore).Id = "MORE";
                                 (this.lsResult.Items[this.lsResult.Items.Count - 1] as ListBoxExRowMore).Cursor = (max_id - 1).ToString();
 
@@ -583,7 +583,7 @@ namespace dive
                     this.Invoke(new FormInvokeControl(
                         () =>
                         {
-                            cursor.Text = global::Language.GetString("Word", "MORE");
+                            cursor.Text = Language.GetString("Word", "MORE");
                             this.btSearch.Enabled = true;
 
                             return;
