@@ -294,6 +294,7 @@ namespace dive
 			TweetFiltering = false;
 			FilterString = new List<string>();
 			RTFormat = " RT @{0}: {1}";
+			Tags = "";
 
 			Load();
 

@@ -217,6 +217,10 @@ namespace dive
         // 画面の背景色などを変更
         private void SetupScreen()
         {
+            // Timeline requests take the connection settings from these defaults.
+            AsyncWebRequest settings = new AsyncWebRequest();
+            settings.SetConnectionTimeoutSec(Conf.ConnectionTimeoutSec);
+            settings.SetProxyAddress(Conf.ProxyEnabled ? Conf.ProxyAddress : "");
             // The old bitmap is detached from every list before it is disposed, so no list draws a
             // disposed image.
             if (_backgroundImage != null)
@@ -2937,11 +2941,11 @@ namespace dive
                                 break;
 
                             case "User":
-                                str2 = ((ListBoxExRowBookmark)row).Item.User;
+                                str2 = ((ListBoxExRowBookmark)row).Item.Value;
                                 break;
 
                             case "List":
-                                str2 = ((ListBoxExRowBookmark)row).Item.User;
+                                str2 = ((ListBoxExRowBookmark)row).Item.Value;
                                 break;
 
                             case "Status":
@@ -2957,7 +2961,7 @@ namespace dive
             }
             users.Sort();
             // Names are unique and sorted, joined by spaces with one space at the end. Bookmark
-            // entries add their User value as stored, with no "@"; search bookmarks add nothing.
+            // entries add the name they store, with no "@"; search bookmarks add nothing.
             str = String.Join(" ", users.ToArray()) + " ";
             Clipboard.SetDataObject(str);
         }
@@ -3188,12 +3192,12 @@ namespace dive
             request.Add("include_entities", "1");
             string method = "POST";
             int retryCount = 0;
-            string parameters = Twitter.JoinParameters(request); // oauthはここでは省く
             string res = "";
             string error = "";
             string fileName = "";
             OAuthHelper oAuthHelper = new OAuthHelper(method, url, request);
             oAuthHelper.Update();
+            string parameters = Twitter.JoinParameters(request);
             string authorize = "";
 
             string uri;

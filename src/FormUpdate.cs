@@ -263,7 +263,7 @@ namespace dive
         {
             // レスポンスの設定
             txSend.Text = string.Format("@{0} ", to_result.screen_name);
-            _in_reply_to_status_id = to_result.title;
+            _in_reply_to_status_id = to_result.id;
             this.lbTitle.Text = string.Format(Language.GetString("Update", "REPLY_TO_"), to_result.screen_name);
             mnSend.Text = Language.GetString("Update", "REPLY");
             _in_reply_to_text = "In-Reply-To: " + to_result.title;
@@ -1058,6 +1058,7 @@ namespace dive
             this.cbAccount.Size = new System.Drawing.Size(91, 28);
             this.cbAccount.TabIndex = 23;
             this.cbAccount.Text = "comboBoxTouch1";
+            this.cbAccount.SelectedIndexChanged += new System.EventHandler(this.cbAccount_SelectedIndexChanged);
             // 
             // lsMore
             // 

@@ -171,14 +171,20 @@ namespace dive
             more.Text = Language.GetString("Word", "GETTING");
             MemoryStream responseData = new MemoryStream();
 
-            async = Twitter.make_async_user_timeline(_screenName, since_id, max_id, 20);
+            AsyncWebRequest request = Twitter.make_async_user_timeline(_screenName, since_id, max_id, 20);
+            async = request;
             async.ResponseFunction = new AsyncWebRequest.Callback(delegate() { });
             async.ReadingFunction = new AsyncWebRequest.Callback(delegate()
             {
                 this.Invoke(new FormInvokeControl(delegate()
                 {
-                    more.ProgressMax = async.ContentLength;
-                    more.ProgressValue = responseData.Length;
+                    // The last call comes after the data is read and closed.
+                    try
+                    {
+                        more.ProgressMax = request.ContentLength;
+                        more.ProgressValue = responseData.Length;
+                    }
+                    catch (ObjectDisposedException) { }
                 }));
             });
             async.CompliteFunction = new AsyncWebRequest.Callback(delegate()

@@ -183,6 +183,9 @@ namespace dive
             oauth = new OAuthHelper(method, url, param);
             param.Add("oauth_verifier", pin);
             param.Add("oauth_token", oauth_token);
+            // Signed with the request token and its secret.
+            oauth.AccessToken = oauth_token;
+            oauth.AccessTokenSecret = oauth_token_secret;
 
             oauth.Update();
 
@@ -2082,6 +2085,10 @@ namespace dive
                 if (json.IsDefined("in_reply_to_user_id"))
                 {
                     status.InReplyToUserId = (string)json["in_reply_to_user_id"];
+                }
+                if (json.IsDefined("truncated"))
+                {
+                    status.Truncated = (string)json["truncated"];
                 }
                 if (json.IsDefined("favorited"))
                 {

@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using dive;
+using Xunit;
+
+namespace Frother.Tests
+{
+    /// <summary>
+    /// Starts the web services stand-in, trusts its CA for Mono, points the program's proxy
+    /// setting at it and signs in as the seeded user alice, as the program does at start.
+    /// </summary>
+    public class StandIn : IDisposable
+    {
+        public const string User = "alice";
+        public const string Password = "alice-pass";
+
+        private readonly Process _process;
+
+        public int Port { get; private set; }
+
+        public StandIn()
+        {
+            string root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(root, "stubs", "TwitterStandIn")))
+                root = Path.GetDirectoryName(root.TrimEnd('/'));
+            string dll = Path.Combine(root, "stubs", "TwitterStandIn", "bin", "Debug", "net10.0", "TwitterStandIn.dll");
+            string state = Path.Combine(Path.GetTempPath(), "frother-standin-tests");
+
+            TcpListener free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            Port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+
+            _process = Process.Start(new ProcessStartInfo("dotnet", string.Format("\"{0}\" --port {1} --state \"{2}\"", dll, Port, state))
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+            });
+            string line = _process.StandardOutput.ReadLine();
+            Assert.Contains("listening", line);
+            new Thread(() => { while (_process.StandardOutput.ReadLine() != null) { } }) { IsBackground = true }.Start();
+            Process.Start(new ProcessStartInfo("cert-sync", "--quiet --user \"" + Path.Combine(state, "ca.crt") + "\"") { UseShellExecute = false }).WaitForExit();
+
+            Conf.ProxyEnabled = true;
+            Conf.ProxyAddress = string.Format("http://127.0.0.1:{0}/", Port);
+            AsyncWebRequest settings = new AsyncWebRequest();
+            settings.SetConnectionTimeoutSec(Conf.ConnectionTimeoutSec);
+            settings.SetProxyAddress(Conf.ProxyAddress);
+            OAuthHelper.SetConsumerKey("YOUR_CONSUMER_KEY");
+            OAuthHelper.SetConsumerSecret("YOUR_CONSUMER_SECRET");
+
+            string signIn = Twitter.GetAccessToken(User, Password);
+            Assert.True(signIn == "OK", "sign-in failed: " + Twitter.ErrorMessage);
+            Account account = new Account();
+            account.id = 1001;
+            account.name = "Alice Liddell";
+            account.screen_name = User;
+            account.oauth = true;
+            account.access_token = Twitter.oauth_access_token;
+            account.access_token_secret = Twitter.oauth_access_token_secret;
+            Conf.Accounts[User] = account;
+            Conf.SelectedUser = User;
+            OAuthHelper.SetAccessToken(account.access_token);
+            OAuthHelper.SetAccessTokenSecret(account.access_token_secret);
+        }
+
+        public Account Account
+        {
+            get { return Conf.Accounts[User]; }
+        }
+
+        /// <summary>
+        /// Runs an async request to its end and returns the body read.
+        /// </summary>
+        internal static string Download(AsyncWebRequest request)
+        {
+            MemoryStream data = new MemoryStream();
+            string result = null;
+            ManualResetEvent done = new ManualResetEvent(false);
+            request.DataStream = data;
+            request.CompliteFunction = delegate { result = new StreamReader(data).ReadToEnd(); done.Set(); };
+            request.ErrorFunction = delegate { result = "ERROR " + request.ErrorMessage; done.Set(); };
+            request.BeginDownload();
+            Assert.True(done.WaitOne(30000), "request timed out");
+            return result;
+        }
+
+        public void Dispose()
+        {
+            if (!_process.HasExited)
+                _process.Kill();
+            Conf.ProxyEnabled = false;
+        }
+    }
+
+    [CollectionDefinition("StandIn")]
+    public class StandInCollection : ICollectionFixture<StandIn>
+    {
+    }
+}
