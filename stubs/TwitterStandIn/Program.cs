@@ -2,7 +2,8 @@
 // api.twitter.com, userstream.twitter.com, search.twitter.com, twitter.com, the picture services,
 // the URL shorteners and maps.google.com from seed.json and its own state in memory.
 // Usage: TwitterStandIn [--port N] [--seed seed.json] [--state DIR]
-//   DIR keeps the CA (ca.crt, ca.pfx) that HTTPS certificates are signed with.
+//   DIR keeps the CA (ca.crt, ca.pfx) that HTTPS certificates are signed with, and the key
+//   (tokens.key) that each user's access token is derived from.
 namespace TwitterStandIn;
 
 public static class Program
@@ -23,6 +24,12 @@ public static class Program
         }
         var certificates = new Certificates(state);
         var world = World.Load(seed);
+        string keyFile = Path.Combine(state, "tokens.key");
+        if (!File.Exists(keyFile))
+            File.WriteAllText(keyFile, Convert.ToHexString(System.Security.Cryptography.RandomNumberGenerator.GetBytes(32)));
+        world.StateKey = File.ReadAllText(keyFile);
+        foreach (var user in world.Users)
+            world.AccessToken(user, world.StateKey);
         var server = new ProxyServer(port, certificates, new Router(world));
         Console.WriteLine($"TwitterStandIn listening on 127.0.0.1:{port}; CA {certificates.CaFile}");
         server.Run();

@@ -159,8 +159,7 @@ public partial class Router
                     _world.RequestTokens.Remove(request.Key);
                     user = request.User;
                 }
-                var access = new Token { Key = user.Id + "-" + NewSecret(), Secret = NewSecret(), User = user };
-                _world.AccessTokens[access.Key] = access;
+                var access = _world.AccessToken(user, _world.StateKey);
                 return HttpResponse.Text($"oauth_token={access.Key}&oauth_token_secret={access.Secret}&user_id={user.Id}&screen_name={user.ScreenName}", "text/plain");
             }
         }

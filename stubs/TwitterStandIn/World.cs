@@ -70,6 +70,21 @@ public class World
 
     public long NextId() => Interlocked.Increment(ref _nextId);
 
+    /// <summary>
+    /// Each user's access token, derived from the key of the state folder so that a token stays
+    /// valid when the stand-in starts again.
+    /// </summary>
+    public Token AccessToken(User user, string stateKey)
+    {
+        string Derive(string what) => Convert.ToHexString(System.Security.Cryptography.HMACSHA256.HashData(
+            System.Text.Encoding.UTF8.GetBytes(stateKey), System.Text.Encoding.UTF8.GetBytes(what + user.Id))).ToLowerInvariant().Substring(0, 32);
+        var token = new Token { Key = user.Id + "-" + Derive("token"), Secret = Derive("secret"), User = user };
+        AccessTokens[token.Key] = token;
+        return token;
+    }
+
+    public string StateKey;
+
     public static World Load(string file)
     {
         var seed = JsonNode.Parse(File.ReadAllText(file));
