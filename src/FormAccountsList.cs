@@ -131,9 +131,6 @@ namespace dive
             string name = SelectedName;
             if (name == null)
                 return;
-            if (MessageBox.Show(string.Format(Language.GetString("AccountManagement", "DELETE_CONFIRM"), name), "Frother",
-                    MessageBoxButtons.OKCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button2) != DialogResult.OK)
-                return;
             Conf.Accounts.Remove(name);
             if (Conf.DefaultUser == name)
                 Conf.DefaultUser = "";

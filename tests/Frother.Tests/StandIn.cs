@@ -23,11 +23,23 @@ namespace Frother.Tests
 
         public int Port { get; private set; }
 
+        /// <summary>
+        /// The checkout's top folder.
+        /// </summary>
+        public static string Root
+        {
+            get
+            {
+                string root = AppDomain.CurrentDomain.BaseDirectory;
+                while (!Directory.Exists(Path.Combine(root, "stubs", "TwitterStandIn")))
+                    root = Path.GetDirectoryName(root.TrimEnd('/'));
+                return root;
+            }
+        }
+
         public StandIn()
         {
-            string root = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(root, "stubs", "TwitterStandIn")))
-                root = Path.GetDirectoryName(root.TrimEnd('/'));
+            string root = Root;
             string dll = Path.Combine(root, "stubs", "TwitterStandIn", "bin", "Debug", "net10.0", "TwitterStandIn.dll");
             string state = Path.Combine(Path.GetTempPath(), "frother-standin-tests");
 

@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.Windows.Forms;
+using dive;
+using Xunit;
+
+namespace Frother.Tests
+{
+    [Collection("StandIn")]
+    public class MainFormTests
+    {
+        private readonly StandIn _standIn;
+
+        public MainFormTests(StandIn standIn)
+        {
+            _standIn = standIn;
+        }
+
+        [Fact]
+        public void LanguageFileCoversEveryKeyOfTheSources()
+        {
+            string src = Path.Combine(StandIn.Root, "src");
+            string code = string.Join("\n", Directory.GetFiles(src, "*.cs", SearchOption.AllDirectories).Select(File.ReadAllText));
+            Dictionary<string, string> constants = Regex.Matches(code, "const string (ViewMode_\\w+) = \"(\\w+)\"").Cast<Match>()
+                .GroupBy(m => m.Groups[1].Value).ToDictionary(g => g.Key, g => g.First().Groups[2].Value);
+            List<string> missing = new List<string>();
+            foreach (Match m in Regex.Matches(code, "GetString\\s*\\(\\s*\"([^\"]+)\"\\s*,\\s*(\"([^\"]+)\"|(ViewMode_\\w+))\\s*\\)"))
+            {
+                string key = m.Groups[3].Success ? m.Groups[3].Value : constants[m.Groups[4].Value];
+                if (Language.GetString(m.Groups[1].Value, key).StartsWith("%("))
+                    missing.Add(m.Groups[1].Value + "/" + key);
+            }
+            Assert.Empty(missing);
+        }
+
+        [Fact]
+        public void MainFormOpensWithItsMenusAndCloses()
+        {
+            Ui.Run(() =>
+            {
+                using (FormFrother form = new FormFrother())
+                {
+                    form.Show();
+                    Ui.Until(() => form.Visible);
+                    Assert.True(form.Menu.MenuItems.Count >= 2);
+                    Assert.DoesNotContain(form.Menu.MenuItems.Cast<MenuItem>(), item => item.Text.StartsWith("%("));
+                    Assert.True(Ui.Field<Dictionary<string, ListBoxEx>>(form, "_listbox").ContainsKey("HOME"));
+                    form.Close();
+                }
+            });
+        }
+
+        [Fact]
+        public void UserStreamReceivesNewStatusesUntilStopped()
+        {
+            Account bob = new Account();
+            bob.oauth = true;
+            Assert.Equal("OK", Twitter.XAuthGetAccessToken("bob", "bob-pass"));
+            bob.access_token = Twitter.oauth_access_token;
+            bob.access_token_secret = Twitter.oauth_access_token_secret;
+
+            Ui.Run(() =>
+            {
+                using (FormFrother form = new FormFrother())
+                {
+                    form.Show();
+                    ListBoxEx stream = Ui.Field<ListBoxEx>(form, "lsUserStream");
+                    Ui.Call(form, "mnUserStream_Click", null, EventArgs.Empty);
+                    Assert.Equal("START", stream.Items[0].Id);
+                    stream.ClickRow(0);
+                    Pump(2000);
+
+                    Post(bob, "Live from the stream");
+                    Ui.Until(() => stream.Items.OfType<ListBoxExRowStatus>().Any(r => r.Status.Text == "Live from the stream"));
+
+                    Ui.Call(form, "miAbortAPI_Click", null, EventArgs.Empty);
+                    Pump(2500);
+                    Post(bob, "After the stop");
+                    Pump(2500);
+                    Assert.DoesNotContain(stream.Items.OfType<ListBoxExRowStatus>(), r => r.Status.Text == "After the stop");
+                    form.Close();
+                }
+            });
+        }
+
+        private static void Post(Account account, string text)
+        {
+            Status status = new Status();
+            status.status = text;
+            Twitter.status_update(account, status);
+        }
+
+        private static void Pump(int milliseconds)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(milliseconds);
+            Ui.Until(() => DateTime.Now > end);
+        }
+    }
+}

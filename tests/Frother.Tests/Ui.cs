@@ -1,0 +1,89 @@
+using System;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Frother.Tests
+{
+    /// <summary>
+    /// Runs WinForms code on one long-lived UI thread, and reaches a form's controls and handlers
+    /// the way a user does: its menu items and lists.
+    /// </summary>
+    public static class Ui
+    {
+        private static readonly object Lock = new object();
+        private static Thread _thread;
+        private static Action _work;
+        private static Exception _error;
+        private static readonly AutoResetEvent Start = new AutoResetEvent(false);
+        private static readonly AutoResetEvent Done = new AutoResetEvent(false);
+
+        public static void Run(Action action)
+        {
+            lock (Lock)
+            {
+                if (_thread == null)
+                {
+                    _thread = new Thread(Loop) { IsBackground = true };
+                    _thread.SetApartmentState(ApartmentState.STA);
+                    _thread.Start();
+                }
+                _work = action;
+                _error = null;
+                Start.Set();
+                Assert.True(Done.WaitOne(120000), "UI work timed out");
+                if (_error != null)
+                    throw new Exception("UI thread: " + _error.Message, _error);
+            }
+        }
+
+        private static void Loop()
+        {
+            while (true)
+            {
+                Start.WaitOne();
+                try
+                {
+                    _work();
+                }
+                catch (Exception e)
+                {
+                    _error = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
+                }
+                Done.Set();
+            }
+        }
+
+        /// <summary>
+        /// Pumps messages until the condition holds.
+        /// </summary>
+        public static void Until(Func<bool> condition, int seconds = 30)
+        {
+            DateTime end = DateTime.Now.AddSeconds(seconds);
+            while (!condition())
+            {
+                Assert.True(DateTime.Now < end, "condition not met in time");
+                Application.DoEvents();
+                Thread.Sleep(20);
+            }
+        }
+
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(owner);
+        }
+
+        public static void Click(object owner, string menuItem)
+        {
+            Field<MenuItem>(owner, menuItem).PerformClick();
+        }
+
+        public static void Call(object owner, string method, params object[] arguments)
+        {
+            owner.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).Invoke(owner, arguments);
+        }
+    }
+}
