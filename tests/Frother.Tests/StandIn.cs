@@ -58,32 +58,48 @@ namespace Frother.Tests
             new Thread(() => { while (_process.StandardOutput.ReadLine() != null) { } }) { IsBackground = true }.Start();
             Process.Start(new ProcessStartInfo("cert-sync", "--quiet --user \"" + Path.Combine(state, "ca.crt") + "\"") { UseShellExecute = false }).WaitForExit();
 
+            OAuthHelper.SetConsumerKey("YOUR_CONSUMER_KEY");
+            OAuthHelper.SetConsumerSecret("YOUR_CONSUMER_SECRET");
+            ApplyProxy();
+            string signIn = Twitter.GetAccessToken(User, Password);
+            Assert.True(signIn == "OK", "sign-in failed: " + Twitter.ErrorMessage);
+            _account = new Account();
+            _account.id = 1001;
+            _account.name = "Alice Liddell";
+            _account.screen_name = User;
+            _account.oauth = true;
+            _account.access_token = Twitter.oauth_access_token;
+            _account.access_token_secret = Twitter.oauth_access_token_secret;
+            Apply();
+        }
+
+        private Account _account;
+
+        private void ApplyProxy()
+        {
             Conf.ProxyEnabled = true;
             Conf.ProxyAddress = string.Format("http://127.0.0.1:{0}/", Port);
             AsyncWebRequest settings = new AsyncWebRequest();
             settings.SetConnectionTimeoutSec(Conf.ConnectionTimeoutSec);
             settings.SetProxyAddress(Conf.ProxyAddress);
-            OAuthHelper.SetConsumerKey("YOUR_CONSUMER_KEY");
-            OAuthHelper.SetConsumerSecret("YOUR_CONSUMER_SECRET");
+        }
 
-            string signIn = Twitter.GetAccessToken(User, Password);
-            Assert.True(signIn == "OK", "sign-in failed: " + Twitter.ErrorMessage);
-            Account account = new Account();
-            account.id = 1001;
-            account.name = "Alice Liddell";
-            account.screen_name = User;
-            account.oauth = true;
-            account.access_token = Twitter.oauth_access_token;
-            account.access_token_secret = Twitter.oauth_access_token_secret;
-            Conf.Accounts[User] = account;
+        /// <summary>
+        /// Puts the proxy setting and the signed-in account into Conf, as the program has them
+        /// after start.
+        /// </summary>
+        public void Apply()
+        {
+            ApplyProxy();
+            Conf.Accounts[User] = _account;
             Conf.SelectedUser = User;
-            OAuthHelper.SetAccessToken(account.access_token);
-            OAuthHelper.SetAccessTokenSecret(account.access_token_secret);
+            OAuthHelper.SetAccessToken(_account.access_token);
+            OAuthHelper.SetAccessTokenSecret(_account.access_token_secret);
         }
 
         public Account Account
         {
-            get { return Conf.Accounts[User]; }
+            get { return _account; }
         }
 
         /// <summary>

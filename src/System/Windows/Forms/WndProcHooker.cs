@@ -12,52 +12,45 @@ namespace System.Windows.Forms
 
     /// <summary>
     /// Runs a callback for one window message of a control before the control sees it; a callback
-    /// that sets handled keeps the message from the control.
+    /// that sets handled keeps the message from the control. The messages are taken from the
+    /// message loop by a message filter.
     /// </summary>
     internal static class WndProcHooker
     {
         public delegate int WndProcCallback(IntPtr hwnd, uint msg, uint wParam, int lParam, ref bool handled);
 
-        private static Dictionary<Control, HookedWindow> _windows = new Dictionary<Control, HookedWindow>();
+        private static Dictionary<Control, Dictionary<uint, WndProcCallback>> _hooks = new Dictionary<Control, Dictionary<uint, WndProcCallback>>();
+        private static Filter _filter;
 
         public static void HookWndProc(Control control, WndProcCallback callback, uint msg)
         {
-            HookedWindow window;
-            if (!_windows.TryGetValue(control, out window))
+            if (_filter == null)
             {
-                window = new HookedWindow(control);
-                _windows.Add(control, window);
+                _filter = new Filter();
+                Application.AddMessageFilter(_filter);
             }
-            window.Callbacks[msg] = callback;
+            Dictionary<uint, WndProcCallback> callbacks;
+            if (!_hooks.TryGetValue(control, out callbacks))
+            {
+                callbacks = new Dictionary<uint, WndProcCallback>();
+                _hooks.Add(control, callbacks);
+                control.Disposed += delegate { _hooks.Remove(control); };
+            }
+            callbacks[msg] = callback;
         }
 
-        private class HookedWindow : NativeWindow
+        private class Filter : IMessageFilter
         {
-            public Dictionary<uint, WndProcCallback> Callbacks = new Dictionary<uint, WndProcCallback>();
-
-            public HookedWindow(Control control)
+            public bool PreFilterMessage(ref Message m)
             {
-                if (control.IsHandleCreated)
-                    AssignHandle(control.Handle);
-                control.HandleCreated += delegate { AssignHandle(control.Handle); };
-                control.HandleDestroyed += delegate { ReleaseHandle(); };
-                control.Disposed += delegate { _windows.Remove(control); };
-            }
-
-            protected override void WndProc(ref Message m)
-            {
+                Control control = Control.FromHandle(m.HWnd);
+                Dictionary<uint, WndProcCallback> callbacks;
                 WndProcCallback callback;
-                if (Callbacks.TryGetValue((uint)m.Msg, out callback))
-                {
-                    bool handled = false;
-                    int result = callback(m.HWnd, (uint)m.Msg, (uint)m.WParam.ToInt64(), (int)m.LParam.ToInt64(), ref handled);
-                    if (handled)
-                    {
-                        m.Result = (IntPtr)result;
-                        return;
-                    }
-                }
-                base.WndProc(ref m);
+                if (control == null || !_hooks.TryGetValue(control, out callbacks) || !callbacks.TryGetValue((uint)m.Msg, out callback))
+                    return false;
+                bool handled = false;
+                m.Result = (IntPtr)callback(m.HWnd, (uint)m.Msg, (uint)m.WParam.ToInt64(), (int)m.LParam.ToInt64(), ref handled);
+                return handled;
             }
         }
     }
