@@ -112,6 +112,9 @@ namespace dive
             }
         }
 
+        /// <summary>
+        /// Where the next page starts (a status id or a cursor), kept for the row's owner.
+        /// </summary>
         public string Cursor
         {
             get;
@@ -147,9 +150,8 @@ namespace dive
                 int w = (int)(_width * Math.Min(ProgressValue, ProgressMax) / ProgressMax);
                 g.FillRectangle(new SolidBrush(_parent.SelectedBackColor), x, y + _height - 4, w, 3);
             }
-            string text = _text + Cursor;
-            SizeF size = text.MeasureString(fontText);
-            g.DrawString(text, fontText, new SolidBrush(_parent.ForeColor), x + (_width - size.Width) / 2, y + vpadding);
+            SizeF size = _text.MeasureString(fontText);
+            g.DrawString(_text, fontText, new SolidBrush(_parent.ForeColor), x + (_width - size.Width) / 2, y + vpadding);
             g.DrawLine(new Pen(_parent.LineColor), 0, y + _height - 1, _width, y + _height - 1);
         }
     }
