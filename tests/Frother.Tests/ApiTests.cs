@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using dive;
 using Xunit;
 
@@ -26,6 +27,42 @@ namespace Frother.Tests
             Assert.Equal("5003", statuses[5004].InReplyToStatusId);
         }
     
+        private static List<long> Statuses(AsyncWebRequest request)
+        {
+            return Twitter.JsonParseStatuses(Json.Json.Parse(StandIn.Download(request))[0], new Dictionary<long, TwitterStatus>(), new Dictionary<long, TwitterUser>());
+        }
+
+        private static List<long> Users(AsyncWebRequest request)
+        {
+            return Twitter.JsonParseUsers(Json.Json.Parse(StandIn.Download(request))[0], new Dictionary<long, TwitterUser>());
+        }
+
+        private static List<long> Lists(AsyncWebRequest request)
+        {
+            return Twitter.JsonParseLists(Json.Json.Parse(StandIn.Download(request))[0], new Dictionary<long, TwitterList>(), new Dictionary<long, TwitterUser>());
+        }
+
+        [Fact]
+        public void EachTimelineAndListOfTheProgramGivesTheSeededData()
+        {
+            Assert.Contains(5002L, Statuses(Twitter.make_async_mentions(0, 0, 20)));
+            Assert.Contains(5006L, Statuses(Twitter.make_async_retweeted_to_me(0, 0, 20)));
+            Assert.Contains(5009L, Statuses(Twitter.make_async_retweeted_by_me(0, 0, 20)));
+            Assert.Contains(5007L, Statuses(Twitter.make_async_retweets_of_me(0, 0, 20)));
+            Assert.Equal(new[] { 5008L, 5004L }, Statuses(Twitter.make_async_user_timeline("carol", 0, 5010, 2)));
+            Assert.Equal(new[] { 7003L, 7001L }, Statuses(Twitter.make_async_direct_messages(0, 0, 20)));
+            Assert.Contains(7002L, Statuses(Twitter.make_async_direct_messages_sent(0, 20)));
+            Assert.Contains(5005L, Statuses(Twitter.make_async_favorites(0)));
+            Assert.Equal(new[] { 5007L }, Statuses(Twitter.make_async_favorites(0, "bob")));
+            Assert.Contains(5012L, Statuses(Twitter.make_async_lists_statuses(StandIn.User, "friends", 0, 0, 20)));
+            Assert.Equal(new[] { 1002L, 1003L }, Users(Twitter.make_async_friends("-1", 0)).OrderBy(id => id));
+            Assert.Equal(new[] { 1001L, 1003L }, Users(Twitter.make_async_followers("-1", 1002)).OrderBy(id => id));
+            Assert.Equal(new[] { 1005L }, Users(Twitter.make_async_blocks_blocking(0)));
+            Assert.Contains(3001L, Lists(Twitter.make_async_lists_index(StandIn.User, -1)));
+            Assert.Equal(new[] { 3003L }, Lists(Twitter.make_async_lists_subscriptions(StandIn.User, -1)));
+            Assert.Equal(new[] { 3003L }, Lists(Twitter.make_async_lists_memberships(StandIn.User, -1)));
+        }
+
         [Fact]
         public void PostedStatusShowsInHomeTimeline()
         {
