@@ -2845,6 +2845,8 @@ namespace dive
 					if (this._async != null && !this._async.IsCompleted)
 					{
                         this._async.Abort();
+                        this._async = null;
+                        SetVisualForReloadButton(true);
 					}
 					SetMenu();
 					this.LoadStatuses();
@@ -2878,7 +2880,7 @@ namespace dive
                 if (_threadUserStream != null)
                 {
                     // Stopping is cooperative: the reader checks Twitter.AbortThread before each
-                    // byte and throws from there, so the stop takes effect only when the next byte
+                    // byte and returns from there, so the stop takes effect only when the next byte
                     // arrives. _threadUserStream is cleared at once.
                     Twitter.AbortThread = true;
                     _threadUserStream = null;
@@ -2887,6 +2889,8 @@ namespace dive
             else if (this._async != null && !this._async.IsCompleted)
 			{
                 this._async.Abort();
+                this._async = null;
+                SetVisualForReloadButton(true);
 			}
         }
 
@@ -3301,7 +3305,7 @@ namespace dive
                                     if (Twitter.AbortThread)
                                     {
                                         Twitter.AbortThread = false;
-                                        Thread.CurrentThread.Abort();
+                                        return;
                                     }
                                     b = (byte)s.ReadByte();
                                     if (b != 13)

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
@@ -55,7 +57,7 @@ namespace Frother.Tests
         }
 
         [Fact]
-        public void UserStreamReceivesNewStatusesUntilStopped()
+        public void StreamAndFetchGoOnAfterAbort()
         {
             Account bob = new Account();
             bob.oauth = true;
@@ -68,20 +70,37 @@ namespace Frother.Tests
                 using (FormFrother form = new FormFrother())
                 {
                     form.Show();
+                    // A fetch whose reply never comes, aborted, then a fetch that reaches the stand-in.
+                    TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
+                    silent.Start();
+                    new AsyncWebRequest().SetProxyAddress("http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/");
+                    Ui.Call(form, "btReload_Click", null, EventArgs.Empty);
+                    Assert.NotNull(Ui.Field<AsyncWebRequest>(form, "_async"));
+                    Ui.Call(form, "miAbortAPI_Click", null, EventArgs.Empty);
+                    silent.Stop();
+                    _standIn.Apply();
+                    Post(bob, "Fetched after the abort");
+                    Ui.Call(form, "btReload_Click", null, EventArgs.Empty);
+                    ListBoxEx home = Ui.Field<ListBoxEx>(form, "lsStatuses");
+                    Ui.Until(() => home.Items.OfType<ListBoxExRowStatus>().Any(r => r.Status.Text == "Fetched after the abort"));
+                    Ui.Until(() => Ui.Field<MenuItem>(form, "mnReload").Enabled);
+
                     ListBoxEx stream = Ui.Field<ListBoxEx>(form, "lsUserStream");
                     Ui.Call(form, "mnUserStream_Click", null, EventArgs.Empty);
-                    Assert.Equal("START", stream.Items[0].Id);
-                    stream.ClickRow(0);
-                    Pump(2000);
+                    foreach (string text in new[] { "Live from the stream", "Live again" })
+                    {
+                        Assert.Equal("START", stream.Items[0].Id);
+                        stream.ClickRow(0);
+                        Pump(2000);
+                        Post(bob, text);
+                        Ui.Until(() => stream.Items.OfType<ListBoxExRowStatus>().Any(r => r.Status.Text == text));
 
-                    Post(bob, "Live from the stream");
-                    Ui.Until(() => stream.Items.OfType<ListBoxExRowStatus>().Any(r => r.Status.Text == "Live from the stream"));
-
-                    Ui.Call(form, "miAbortAPI_Click", null, EventArgs.Empty);
-                    Pump(2500);
-                    Post(bob, "After the stop");
-                    Pump(2500);
-                    Assert.DoesNotContain(stream.Items.OfType<ListBoxExRowStatus>(), r => r.Status.Text == "After the stop");
+                        Ui.Call(form, "miAbortAPI_Click", null, EventArgs.Empty);
+                        Pump(2500);
+                        Post(bob, "After the stop");
+                        Pump(2500);
+                        Assert.DoesNotContain(stream.Items.OfType<ListBoxExRowStatus>(), r => r.Status.Text == "After the stop");
+                    }
                     form.Close();
                 }
             });
