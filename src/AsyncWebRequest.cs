@@ -314,8 +314,8 @@ namespace dive
         #endregion
         #region Util Function
         /// <summary>
-        /// Only clears the callbacks and sets the flags. Pending callbacks see Cancel and return
-        /// without touching DataStream.
+        /// Clears the callbacks, sets the flags and aborts the HTTP request, which frees its
+        /// connection. Pending callbacks see Cancel and return without touching DataStream.
         /// </summary>
         public void Abort()
         {
@@ -325,6 +325,7 @@ namespace dive
             ErrorFunction = null;
             Cancel = true;
             IsCompleted = true;
+            if (iAsyncResult != null) (iAsyncResult.AsyncState as HttpWebRequest).Abort();
         }
 
         /// <summary>

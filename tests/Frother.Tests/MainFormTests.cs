@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
@@ -70,15 +68,21 @@ namespace Frother.Tests
                 using (FormFrother form = new FormFrother())
                 {
                     form.Show();
-                    // A fetch whose reply never comes, aborted, then a fetch that reaches the stand-in.
-                    TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
-                    silent.Start();
-                    new AsyncWebRequest().SetProxyAddress("http://127.0.0.1:" + ((IPEndPoint)silent.LocalEndpoint).Port + "/");
-                    Ui.Call(form, "btReload_Click", null, EventArgs.Empty);
-                    Assert.NotNull(Ui.Field<AsyncWebRequest>(form, "_async"));
-                    Ui.Call(form, "miAbortAPI_Click", null, EventArgs.Empty);
-                    silent.Stop();
-                    _standIn.Apply();
+                    // Fetches aborted while the paused stand-in holds them, then a fetch that reaches it.
+                    _standIn.Pause(true);
+                    try
+                    {
+                        for (int i = 0; i < 2; i++)
+                        {
+                            Ui.Call(form, "btReload_Click", null, EventArgs.Empty);
+                            Assert.NotNull(Ui.Field<AsyncWebRequest>(form, "_async"));
+                            Ui.Call(form, "miAbortAPI_Click", null, EventArgs.Empty);
+                        }
+                    }
+                    finally
+                    {
+                        _standIn.Pause(false);
+                    }
                     Post(bob, "Fetched after the abort");
                     Ui.Call(form, "btReload_Click", null, EventArgs.Empty);
                     ListBoxEx home = Ui.Field<ListBoxEx>(form, "lsStatuses");

@@ -97,6 +97,14 @@ namespace Frother.Tests
             OAuthHelper.SetAccessTokenSecret(_account.access_token_secret);
         }
 
+        /// <summary>
+        /// Stops or resumes the stand-in's process, so that the requests it was sent stay in flight.
+        /// </summary>
+        public void Pause(bool paused)
+        {
+            Process.Start("kill", (paused ? "-STOP " : "-CONT ") + _process.Id).WaitForExit();
+        }
+
         public Account Account
         {
             get { return _account; }
