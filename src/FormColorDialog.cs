@@ -269,7 +269,7 @@ namespace dive
 			try
 			{
 				Red = int.Parse(txRed.Text);
-			}catch{}
+			}catch{ _setcolor = false; }
 		}
 		
 		private void txGreen_TextChanged(object sender, System.EventArgs e)
@@ -282,7 +282,7 @@ namespace dive
 			try
 			{
 				Green = int.Parse(txGreen.Text);
-			}catch{}
+			}catch{ _setcolor = false; }
 		}
 		
 		private void txBlue_TextChanged(object sender, System.EventArgs e)
@@ -295,7 +295,7 @@ namespace dive
 			try
 			{
 				Blue = int.Parse(txBlue.Text);
-			}catch{}
+			}catch{ _setcolor = false; }
 	
 		}
 		

@@ -268,7 +268,7 @@ namespace dive
                     {
                         if (Conf.VisibleTweetBox)
                         {
-                            height = this.Height - plTweet.Height;
+                            height = this.ClientSize.Height - plTweet.Height;
                         }
                         else
                         {

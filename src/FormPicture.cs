@@ -98,6 +98,9 @@ namespace dive
             miOpenBrwoser.Text = Language.GetString("Picture", "OPEN_BROWSER");
             miSavePic.Text = Language.GetString("Picture", "SAVE_IMAGE");
             miClose.Text = Language.GetString("Word", "CLOSE");
+            // The handle exists once the form is built, as on the device, so the loader thread's
+            // Invoke can run before ShowDialog.
+            CreateHandle();
         }
 
         private void FormPicture_Load(object sender, EventArgs e)
@@ -942,7 +945,7 @@ namespace dive
             if (string.IsNullOrEmpty(_url) == false)
             {
                 // This opens the page address given to Download, not the resolved image address.
-                Process.Start(_url, null);
+                FrotherUI.OpenBrowser(_url, false);
             }
         }
     }

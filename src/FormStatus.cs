@@ -367,9 +367,9 @@ namespace dive
 			regstr.Append("|");
 			regstr.Append("(?<hashtag>^#.*)");
 			regstr.Append("|");
-			// A geotag is two decimal numbers separated by one space, latitude first, e.g. "35.6
-			// 139.7".
-			regstr.Append("(?<geotag>(?<lat>\\d+\\.\\d+|-\\d+\\.\\d+) (?<long>\\d+\\.\\d+|-\\d+\\.\\d+))");
+			// A geotag is two decimal numbers separated by a comma, latitude first, as Twitter.cs
+			// writes it, e.g. "35.6,139.7".
+			regstr.Append("(?<geotag>(?<lat>\\d+\\.\\d+|-\\d+\\.\\d+),(?<long>\\d+\\.\\d+|-\\d+\\.\\d+))");
 			regstr.Append( ")$" );
 			regexLinks = new Regex(regstr.ToString());
 		}

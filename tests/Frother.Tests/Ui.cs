@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -68,6 +70,46 @@ namespace Frother.Tests
                 Assert.True(DateTime.Now < end, "condition not met in time");
                 Application.DoEvents();
                 Thread.Sleep(20);
+            }
+        }
+
+        /// <summary>
+        /// Once a form whose type has the given name is open and shown, runs the action on it from
+        /// a timer, so that a modal dialog that the next call opens can be used and closed.
+        /// </summary>
+        public static void WhenOpen(string typeName, Action<Form> action)
+        {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 };
+            timer.Tick += delegate
+            {
+                foreach (Form form in Application.OpenForms)
+                {
+                    if (form.GetType().Name == typeName && form.Visible)
+                    {
+                        timer.Dispose();
+                        action(form);
+                        return;
+                    }
+                }
+            };
+            timer.Start();
+        }
+
+        /// <summary>
+        /// Presses the button of the next message box whose text is the given one.
+        /// </summary>
+        public static void Answer(string button)
+        {
+            WhenOpen("MessageBoxForm", form => Descendants(form).OfType<Button>().First(b => b.Text.Replace("&", "") == button).PerformClick());
+        }
+
+        private static IEnumerable<Control> Descendants(Control control)
+        {
+            foreach (Control child in control.Controls)
+            {
+                yield return child;
+                foreach (Control inner in Descendants(child))
+                    yield return inner;
             }
         }
 
