@@ -571,6 +571,7 @@ namespace dive
 				xmlw.WriteElementString("FilterString", f);
 			}
 			xmlw.WriteElementString("PhotoService", PhotoService.ToString());
+			xmlw.WriteElementString("ShortenService", ShortenService.ToString());
 			xmlw.WriteElementString("ViaGoogleMobileProxy", UsingGoogleMobileProxy.ToString());
 			xmlw.WriteElementString("SelectCulture", SelectCulture);
 			xmlw.WriteElementString("ProxyEnabled", ProxyEnabled.ToString());
@@ -579,6 +580,8 @@ namespace dive
 			xmlw.WriteElementString("RTFormat", RTFormat);
 			xmlw.WriteElementString("HideHomebar", HideHomebar.ToString());
 			xmlw.WriteElementString("VisibleTweetBox", VisibleTweetBox.ToString());
+			xmlw.WriteElementString("HomeTimelineWithMentions", HomeTimelineWithMentions.ToString());
+			xmlw.WriteElementString("AutoUpdateTime", AutoUpdateTime.ToString());
 			xmlw.WriteElementString("Tags", Tags);
 			xmlw.WriteElementString("ExtRetryProcessForMobile", ExtRetryProcessForMobile.ToString());
 			xmlw.WriteElementString("LastUpdate", string.Format("{0} {1}", DateTime.Today.ToShortDateString(), DateTime.Now.ToShortTimeString()));

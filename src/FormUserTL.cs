@@ -114,8 +114,9 @@ namespace dive
 
         public void SetUser(string screenName)
         {
-            _screenName = screenName;
-            this.Text = "@" + screenName;
+            // A user bookmark made from the status view keeps the "@"; one from the editor does not.
+            _screenName = screenName.TrimStart('@');
+            this.Text = "@" + _screenName;
             lsMain.Items.Clear();
             lsMain.Items.Add(new ListBoxExRowMore(Language.GetString("Word", "GETTING")) { Id = "NEW_TWEETS" });
             GetTL(0, 0, 0);

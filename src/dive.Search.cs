@@ -124,6 +124,7 @@ namespace dive
             this.txSearch.Size = new System.Drawing.Size(323, 41);
             this.txSearch.TabIndex = 1;
             this.txSearch.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.txSearch_KeyPress);
+            this.txSearch.KeyDown += new System.Windows.Forms.KeyEventHandler(this.txSearch_KeyDown);
             // 
             // ckKeepTextBox
             // 

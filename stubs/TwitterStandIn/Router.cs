@@ -44,7 +44,7 @@ public partial class Router
                 case "api.twitter.com":
                 case "twitter.com":
                 case "upload.twitter.com":
-                    return call.Path.StartsWith("/oauth/") ? OAuthFlow(call) : Api(call);
+                    return call.Path.StartsWith("/oauth/") ? OAuthFlow(call) : RateLimited(call, Api(call));
                 case "userstream.twitter.com":
                     return UserStream(call);
                 case "search.twitter.com":
@@ -57,6 +57,27 @@ public partial class Router
                     return Services(call);
             }
         }
+    }
+
+    private const int RateLimit = 350;
+
+    /// <summary>
+    /// The API calls left to each access token (or Basic credentials), counted down by each call.
+    /// </summary>
+    private readonly Dictionary<string, int> _remaining = new();
+
+    /// <summary>
+    /// Counts the call against its token and tells the limit and what is left in the reply's
+    /// X-RateLimit headers.
+    /// </summary>
+    private HttpResponse RateLimited(Call call, HttpResponse response)
+    {
+        string key = call["oauth_token"] ?? call.Request.Header("Authorization") ?? "";
+        int left = Math.Max(0, _remaining.GetValueOrDefault(key, RateLimit) - 1);
+        _remaining[key] = left;
+        response.Headers["X-RateLimit-Limit"] = RateLimit.ToString();
+        response.Headers["X-RateLimit-Remaining"] = left.ToString();
+        return response;
     }
 
     private static void AddForm(List<KeyValuePair<string, string>> list, string text)

@@ -47,16 +47,25 @@ namespace Frother.Tests
             Conf.ProxyEnabled = true;
             Conf.ProxyAddress = "http://127.0.0.1:1/";
             Conf.HomeTimeLineCount = 120;
+            Conf.ShortenService = 1;
+            Conf.HomeTimelineWithMentions = false;
+            Conf.AutoUpdateTime = 15;
             Conf.Save();
 
             Conf.Accounts.Clear();
             Conf.HomeTimeLineCount = 20;
             Conf.ProxyEnabled = false;
+            Conf.ShortenService = 0;
+            Conf.HomeTimelineWithMentions = true;
+            Conf.AutoUpdateTime = -1;
             Conf.Load();
 
             Assert.True(Conf.ProxyEnabled);
             Assert.Equal("http://127.0.0.1:1/", Conf.ProxyAddress);
             Assert.Equal(120, Conf.HomeTimeLineCount);
+            Assert.Equal(1, Conf.ShortenService);
+            Assert.False(Conf.HomeTimelineWithMentions);
+            Assert.Equal(15, Conf.AutoUpdateTime);
             Account read = Conf.Accounts["roundtrip"];
             Assert.Equal(12345, read.id);
             Assert.Equal("secret", read.password);
@@ -64,6 +73,9 @@ namespace Frother.Tests
 
             Conf.Accounts.Remove("roundtrip");
             Conf.ProxyEnabled = false;
+            Conf.ShortenService = 0;
+            Conf.HomeTimelineWithMentions = true;
+            Conf.AutoUpdateTime = -1;
             Conf.Save();
         }
 

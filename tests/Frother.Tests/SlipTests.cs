@@ -101,6 +101,57 @@ namespace Frother.Tests
         }
 
         [Fact]
+        public void UserBookmarkWithOrWithoutAtOpensTheTimeline()
+        {
+            Conf.Bookmarks.Clear();
+            foreach (string name in new[] { "carol", "@carol" })
+            {
+                Bookmark user = new Bookmark();
+                user.SetUser(name);
+                Conf.Bookmarks.Add(user);
+            }
+            try
+            {
+                Ui.Run(() =>
+                {
+                    using (FormFrother form = new FormFrother())
+                    {
+                        form.Show();
+                        Ui.Call(form, "mnBookmark_Click", null, EventArgs.Empty);
+                        ListBoxEx bookmarks = Ui.Field<Dictionary<string, ListBoxEx>>(form, "_listbox")["BKMK"];
+                        Ui.Until(() => bookmarks.Items.Count == 2);
+                        for (int i = 0; i < 2; i++)
+                        {
+                            string title = null;
+                            int statuses = 0;
+                            Ui.WhenOpen("FormUserTL", timeline =>
+                            {
+                                ListBoxEx rows = Ui.Field<ListBoxEx>(timeline, "lsMain");
+                                DateTime end = DateTime.Now.AddSeconds(15);
+                                while (statuses == 0 && DateTime.Now < end)
+                                {
+                                    Application.DoEvents();
+                                    statuses = rows.Items.OfType<ListBoxExRowStatus>().Count(r => r.Status.User.ScreenName == "carol");
+                                }
+                                title = timeline.Text;
+                                timeline.Close();
+                            });
+                            bookmarks.SelectedIndex = i;
+                            Ui.Call(form, "list_Click", bookmarks, EventArgs.Empty);
+                            Assert.Equal("@carol", title);
+                            Assert.True(statuses > 0);
+                        }
+                        form.Close();
+                    }
+                });
+            }
+            finally
+            {
+                Conf.Bookmarks.Clear();
+            }
+        }
+
+        [Fact]
         public void ClosingFavoritesStopsItsRequest()
         {
             Ui.Run(() =>

@@ -58,6 +58,10 @@ namespace Frother.Tests
             new Thread(() => { while (_process.StandardOutput.ReadLine() != null) { } }) { IsBackground = true }.Start();
             Process.Start(new ProcessStartInfo("cert-sync", "--quiet --user \"" + Path.Combine(state, "ca.crt") + "\"") { UseShellExecute = false }).WaitForExit();
 
+            // The timelines that earlier runs saved hold the ids of an earlier stand-in.
+            foreach (string log in Directory.GetFiles(Conf.DataFolder, "*.json"))
+                File.Delete(log);
+
             OAuthHelper.SetConsumerKey("YOUR_CONSUMER_KEY");
             OAuthHelper.SetConsumerSecret("YOUR_CONSUMER_SECRET");
             ApplyProxy();

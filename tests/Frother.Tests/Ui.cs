@@ -55,7 +55,33 @@ namespace Frother.Tests
                 {
                     _error = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
                 }
+                UseUpQuits();
                 Done.Set();
+            }
+        }
+
+        /// <summary>
+        /// A form that ends the program (Application.Exit) leaves quit messages in this thread's
+        /// queue, each of which would end the next modal dialog at once; they are used up here by
+        /// dialogs that close themselves, until one stays open long enough to do so.
+        /// </summary>
+        private static void UseUpQuits()
+        {
+            bool ran = false;
+            while (!ran)
+            {
+                using (Form probe = new Form())
+                using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 1 })
+                {
+                    timer.Tick += delegate
+                    {
+                        timer.Stop();
+                        ran = true;
+                        probe.Close();
+                    };
+                    timer.Start();
+                    probe.ShowDialog();
+                }
             }
         }
 
