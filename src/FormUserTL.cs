@@ -114,7 +114,8 @@ namespace dive
 
         public void SetUser(string screenName)
         {
-            // A user bookmark made from the status view keeps the "@"; one from the editor does not.
+            // A user bookmark made from the status view keeps the "@"; one made in the editor
+            // does not.
             _screenName = screenName.TrimStart('@');
             this.Text = "@" + _screenName;
             lsMain.Items.Clear();

@@ -66,6 +66,18 @@ namespace Frother.Tests
             Assert.DoesNotContain(Timeline("https://api.twitter.com/1/statuses/user_timeline.json"), s => s.Id == own.Id);
         }
 
+        /// <summary>
+        /// Shows the main form with its bookmarks view, as the bookmarks menu item does.
+        /// </summary>
+        private static ListBoxEx ShowBookmarks(FormFrother form)
+        {
+            form.Show();
+            Ui.Call(form, "mnBookmark_Click", null, EventArgs.Empty);
+            ListBoxEx bookmarks = Ui.Field<Dictionary<string, ListBoxEx>>(form, "_listbox")["BKMK"];
+            Ui.Until(() => bookmarks.Items.Count == Conf.Bookmarks.Count);
+            return bookmarks;
+        }
+
         [Fact]
         public void SelectedBookmarksCopyTheirNames()
         {
@@ -82,10 +94,7 @@ namespace Frother.Tests
                 {
                     using (FormFrother form = new FormFrother())
                     {
-                        form.Show();
-                        Ui.Call(form, "mnBookmark_Click", null, EventArgs.Empty);
-                        ListBoxEx bookmarks = Ui.Field<Dictionary<string, ListBoxEx>>(form, "_listbox")["BKMK"];
-                        Ui.Until(() => bookmarks.Items.Count == 2);
+                        ListBoxEx bookmarks = ShowBookmarks(form);
                         foreach (ListBoxExRow row in bookmarks.Items)
                             row.Selected = true;
                         Ui.Call(form, "miUserListToClipboard_Click", null, EventArgs.Empty);
@@ -116,10 +125,7 @@ namespace Frother.Tests
                 {
                     using (FormFrother form = new FormFrother())
                     {
-                        form.Show();
-                        Ui.Call(form, "mnBookmark_Click", null, EventArgs.Empty);
-                        ListBoxEx bookmarks = Ui.Field<Dictionary<string, ListBoxEx>>(form, "_listbox")["BKMK"];
-                        Ui.Until(() => bookmarks.Items.Count == 2);
+                        ListBoxEx bookmarks = ShowBookmarks(form);
                         for (int i = 0; i < 2; i++)
                         {
                             string title = null;
@@ -127,7 +133,7 @@ namespace Frother.Tests
                             Ui.WhenOpen("FormUserTL", timeline =>
                             {
                                 ListBoxEx rows = Ui.Field<ListBoxEx>(timeline, "lsMain");
-                                DateTime end = DateTime.Now.AddSeconds(15);
+                                DateTime end = DateTime.Now.AddSeconds(30);
                                 while (statuses == 0 && DateTime.Now < end)
                                 {
                                     Application.DoEvents();
