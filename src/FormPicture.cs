@@ -177,7 +177,8 @@ namespace dive
                     pbThumbnail.Top = (plThumbnail.Height - pbThumbnail.Height) / 2;
 
                     pbThumbnail.SizeMode = PictureBoxSizeMode.Normal;
-                    pbThumbnail.Image = _thumbnail;
+                    // A 32bpp copy: the 24bpp bitmap of a JPEG is not drawn by the box at its own size.
+                    pbThumbnail.Image = new Bitmap(_thumbnail);
                 }
             }));
         }

@@ -1371,8 +1371,8 @@ namespace dive
 			if ( index != -1 && lsStatus.Items[index].Id != null && lsStatus.Items[index].Id == "BODY" )
 			{
 				// This copies the post text held by the body row, which is the expanded-URL
-				// version built in SetDisplay.
-				Clipboard.SetDataObject(((ListBoxExRowUserTweet)(lsStatus.Items[index])).Item.Text);
+				// version built in SetDisplay, with the '&' doubled for drawing made single again.
+				Clipboard.SetDataObject(((ListBoxExRowUserTweet)(lsStatus.Items[index])).Item.Text.Replace("&&", "&"));
 			}
 		}
 

@@ -323,7 +323,7 @@ namespace dive
         {
             this.lbTitle.Text = Language.GetString("Update", "RT");
             mnSend.Text = Language.GetString("Update", "SEND");
-            this.txSend.Text = string.Format(Conf.RTFormat, to_status.User.ScreenName, to_status.Text);
+            this.txSend.Text = string.Format(Conf.RTFormat, to_status.User.ScreenName, to_status.Text.Replace("&&", "&"));
 
             _signature = false;
             _mode = UpdateMode.RT;
@@ -333,7 +333,7 @@ namespace dive
         {
             this.lbTitle.Text = Language.GetString("Update", "RT");
             mnSend.Text = Language.GetString("Update", "SEND");
-            this.txSend.Text = string.Format(Conf.RTFormat, to_status.screen_name, to_status.title);
+            this.txSend.Text = string.Format(Conf.RTFormat, to_status.screen_name, to_status.title.Replace("&&", "&"));
 
             _signature = false;
             _mode = UpdateMode.RT;

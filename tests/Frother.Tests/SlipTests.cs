@@ -47,6 +47,26 @@ namespace Frother.Tests
         }
 
         [Fact]
+        public void QuoteRTSendsOneAmpersand()
+        {
+            Status post = new Status();
+            post.status = "bread & butter";
+            Twitter.status_update(_standIn.Account, post);
+            TwitterStatus quoted = Timeline("https://api.twitter.com/1/statuses/user_timeline.json")[0];
+            Ui.Run(() =>
+            {
+                using (FormUpdate form = new FormUpdate())
+                {
+                    form.SetRT(quoted);
+                    form.Show();
+                    Ui.Click(form, "mnSend");
+                }
+            });
+            // Read back, each '&' is doubled for drawing once more.
+            Assert.EndsWith("RT @alice: bread && butter", Timeline("https://api.twitter.com/1/statuses/user_timeline.json")[0].Text);
+        }
+
+        [Fact]
         public void OwnTweetCanBeDeleted()
         {
             Status post = new Status();
