@@ -341,6 +341,8 @@ namespace dive
 				ac.id = -1;
 				string OldUserId = "";
 
+				// A truncated or malformed file ends the reading; what was read before it stays.
+				try {
 				while (xmlr.Read()) {
 					try {
 						switch (xmlr.LocalName) {
@@ -455,6 +457,8 @@ namespace dive
 							case "FilterString":
 								string f = xmlr.ReadString();
 								if (!string.IsNullOrEmpty(f)) {
+									// A filter that isn't a valid pattern throws here and is skipped.
+									new Regex(f);
 									FilterString.Add(f);
 								}
 								break;
@@ -511,6 +515,8 @@ namespace dive
 					} catch {
 						continue;
 					}
+				}
+				} catch (XmlException) {
 				}
 
 				xmlr.Close();
@@ -680,6 +686,8 @@ namespace dive
 				string userName = "";
 				string statusId = "";
 
+				// As in Load, a truncated or malformed file keeps the bookmarks read before it.
+				try {
 				while (xmlr.Read()) {
 					try {
 						if (xmlr.LocalName == "Bookmark") {
@@ -711,6 +719,8 @@ namespace dive
 						}
 					} catch {
 					}
+				}
+				} catch (XmlException) {
 				}
 
 				xmlr.Close();

@@ -484,8 +484,11 @@ namespace dive
                 account.access_token_secret = this._access_token_secret;
                 string s = Twitter.users_show(username, account);
                 string image_url = "";
-                Json.JsonObject root = Json.Json.Parse(s)[0];
+                // A failed or unreadable profile reply is reported like a failed icon and leaves
+                // the id empty; the authorization stays.
+                try
                 {
+                    Json.JsonObject root = Json.Json.Parse(s)[0];
                     this._userid = (string)root["id"];
                     image_url = (string)root["profile_image_url"];
                     try
@@ -496,15 +499,21 @@ namespace dive
                     {
                     }
                 }
+                catch (System.Exception ex)
+                {
+                    MessageBox.Show(string.Format("Error:{0}", ex.Message));
+                }
                 if (string.IsNullOrEmpty(image_url) == false)
                 {
                     try
                     {
-                        Image screen = Twitter.LoadScreenImage(image_url);
-                        // The icon is saved as "<user name>.png" in the user info folder. A
-                        // failure here is reported but does not undo the authorization.
-                        string filename = Path.Combine(Conf.UserInfoFolder, string.Format("{0}.png", username));
-                        screen.Save(filename, System.Drawing.Imaging.ImageFormat.Png);
+                        using (Image screen = Twitter.LoadScreenImage(image_url))
+                        {
+                            // The icon is saved as "<user name>.png" in the user info folder. A
+                            // failure here is reported but does not undo the authorization.
+                            string filename = Path.Combine(Conf.UserInfoFolder, string.Format("{0}.png", username));
+                            screen.Save(filename, System.Drawing.Imaging.ImageFormat.Png);
+                        }
                     }
                     catch (System.Exception ex)
                     {

@@ -242,6 +242,8 @@ namespace dive
 		/// </summary>
 		private void miOK_Click(object sender, System.EventArgs e)
 		{
+			// A Cancel that the Closing check refused earlier no longer holds.
+			_cancel = false;
 			Close();
 		}
 		

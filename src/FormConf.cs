@@ -201,6 +201,8 @@ namespace dive
             this.ckVisibleTweetBox.Checked = Conf.VisibleTweetBox;
 
             // Theme
+            // Filling the theme controls below must not rename the theme to "Customize".
+            this._setTheme = true;
             this.tpView.Text = Language.GetString("Setting", "TAB_THEME");
             this.lbIconSize.Text = Language.GetString("Setting", "ICON_SIZE");
             this.lbFont.Text = Language.GetString("Setting", "FONT");
@@ -335,6 +337,7 @@ namespace dive
             // Setting the index raises cbTheme_SelectedIndexChanged. That reloads _theme and the
             // theme controls, so the target, align and font lists above must be filled first. If
             // no name matches, index 0 ("Default") is used. If several match, the last one wins.
+            this._setTheme = false;
             this.cbTheme.SelectedIndex = count;
 
             // メニュー設定
@@ -1369,7 +1372,8 @@ namespace dive
         private void mnOK_Click(object sender, EventArgs e)
         {
             // Validation runs in FormConf_Closing and saving in ConfSet_Closed, both raised by
-            // Close.
+            // Close. A Cancel that the checks refused earlier no longer holds.
+            this._cancel = false;
             this.Close();
         }
 
@@ -1686,7 +1690,6 @@ namespace dive
 
         private void btFontColor_Click(object sender, EventArgs e)
         {
-            this.ChangeThemeName("Customize");
             using (FormColorDialog cdlg = new FormColorDialog())
             {
                 // The dialog starts from the colour currently shown on the button, which belongs
@@ -1697,6 +1700,7 @@ namespace dive
                 cdlg.ShowDialog();
                 if (cdlg.Cancel == false)
                 {
+                    this.ChangeThemeName("Customize");
                     int index = this.cbTarget.SelectedIndex;
                     // The cases follow the order of the cbTarget items filled in the constructor.
                     // A new target must be added in both places and in
@@ -1824,6 +1828,10 @@ namespace dive
             {
                 using (MemoryStream ms = new MemoryStream(this._theme.BackGroundImage))
                 {
+                    if (this.pbBackGround.Image != null)
+                    {
+                        this.pbBackGround.Image.Dispose();
+                    }
                     this.pbBackGround.Image = new Bitmap(ms);
                     ms.Close();
                 }
@@ -1965,6 +1973,7 @@ namespace dive
                 {
                     try
                     {
+                        byte[] image;
                         using (FileStream fs = new FileStream(spd.FileName, FileMode.Open, FileAccess.Read))
                         {
                             using (BinaryReader br = new BinaryReader(fs))
@@ -1972,11 +1981,11 @@ namespace dive
 
                                 try
                                 {
-                                    // The whole file is read into the theme's image bytes before
-                                    // it is decoded for the preview. A failure to read or decode
-                                    // shows one message.
-                                    this._theme.BackGroundImage = new byte[fs.Length];
-                                    br.Read(this._theme.BackGroundImage, 0, _theme.BackGroundImage.Length);
+                                    // The whole file is read and decoded for the preview before
+                                    // the theme takes its bytes. A failure to read or decode
+                                    // shows one message and leaves the theme as it was.
+                                    image = new byte[fs.Length];
+                                    br.Read(image, 0, image.Length);
                                 }
                                 finally
                                 {
@@ -1985,11 +1994,20 @@ namespace dive
                                 }
                             }
                         }
-                        using (MemoryStream ms = new MemoryStream(this._theme.BackGroundImage))
+                        using (MemoryStream ms = new MemoryStream(image))
                         {
-                            this.pbBackGround.Image = new Bitmap(ms);
+                            Bitmap preview = new Bitmap(ms);
+                            // Reading the size decodes the picture now, so a file that is no
+                            // picture fails here under Mono too, not later when it is drawn.
+                            int width = preview.Width;
                             ms.Close();
+                            if (this.pbBackGround.Image != null)
+                            {
+                                this.pbBackGround.Image.Dispose();
+                            }
+                            this.pbBackGround.Image = preview;
                         }
+                        this._theme.BackGroundImage = image;
                         // The theme is renamed to "Customize" only after the image loads.
                         this.ChangeThemeName("Customize");
                     }

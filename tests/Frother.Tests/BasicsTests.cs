@@ -77,6 +77,25 @@ namespace Frother.Tests
             Conf.HomeTimelineWithMentions = true;
             Conf.AutoUpdateTime = -1;
             Conf.Save();
+
+            // A filter that is no pattern is skipped, and a truncated file keeps what came before
+            // the cut and is closed.
+            string file = Path.Combine(Conf.UserFolder, "frother.xml");
+            string saved = File.ReadAllText(file);
+            File.WriteAllText(file, "<FrotherConfig><FilterString>a(b</FilterString><FilterString>tea</FilterString><Time");
+            Conf.FilterString.Clear();
+            try
+            {
+                Conf.Load();
+                Assert.Equal(new[] { "tea" }, Conf.FilterString);
+                Assert.Matches(Conf.FilterRegex, "green tea");
+                File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
+            }
+            finally
+            {
+                File.WriteAllText(file, saved);
+                Conf.FilterString.Clear();
+            }
         }
 
         [Fact]

@@ -59,6 +59,14 @@ namespace Frother.Tests
                     blue.Text = "300";
                     blue.Text = "180";
                     Assert.Equal(180, dialog.Blue);
+
+                    // A Cancel that the check refused does not turn a later OK into a cancel.
+                    blue.Text = "abc";
+                    Ui.Answer("OK");
+                    Ui.Click(dialog, "miCancel");
+                    blue.Text = "90";
+                    Ui.Click(dialog, "miOK");
+                    Assert.False(dialog.Cancel);
                 }
             });
             Ui.Until(() => File.Exists(log) && File.ReadAllText(log).Contains(picture));

@@ -99,6 +99,29 @@ namespace Frother.Tests
         }
 
         [Fact]
+        public void SettingsOkAfterARefusedCancelSaves()
+        {
+            int timeout = Conf.ConnectionTimeoutSec;
+            Ui.Run(() =>
+            {
+                using (FormConf form = new FormConf())
+                {
+                    form.Show();
+                    TextBox box = Ui.Field<TextBox>(form, "txTimeoutSec");
+                    box.Text = "999";
+                    Ui.Answer("OK");
+                    Ui.Click(form, "mnCancel");
+                    box.Text = "45";
+                    Ui.Click(form, "mnOK");
+                    Assert.False(form.Cancel);
+                }
+            });
+            Assert.Equal(45, Conf.ConnectionTimeoutSec);
+            Conf.ConnectionTimeoutSec = timeout;
+            Conf.Save();
+        }
+
+        [Fact]
         public void ItemSelectGivesThePickedItemOrCancel()
         {
             Ui.Run(() =>
