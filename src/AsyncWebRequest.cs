@@ -177,6 +177,7 @@ namespace dive
                         // cancelled and completed.
                         if (e.Response != null) ErrorMessage += e.Response.Headers["Status"] + "\n";
                         else ErrorMessage += e.Message + "\n";
+                        if (e.Response != null) e.Response.Close();
                         if (ErrorFunction != null) ErrorFunction();
                         Cancel = true;
                         IsCompleted = true;
@@ -203,6 +204,14 @@ namespace dive
             // The request is passed as state so responseCallback can finish it with
             // EndGetResponse.
             iAsyncResult = request.BeginGetResponse(new AsyncCallback(responseCallback), request);
+            // Timeout covers only synchronous calls, so a response that doesn't arrive in time
+            // aborts the request, and responseCallback reports the error.
+            if (this.ConnectionTimeoutSec > 0)
+            {
+                ThreadPool.RegisterWaitForSingleObject(iAsyncResult.AsyncWaitHandle,
+                    delegate(object state, bool timedOut) { if (timedOut) request.Abort(); },
+                    null, request.Timeout, true);
+            }
         }
         private void responseCallback(IAsyncResult ar)
         {
@@ -233,16 +242,13 @@ namespace dive
                 responseStream.BeginRead(bufferData, 0, bufferData.Length,
                     new AsyncCallback(readCallback), responseStream);
                 if (Cancel) return;
-                // CallReadingFunctionCount must be nonzero. Zero throws DivideByZeroException,
-                // which the catch below turns into an error. With a count of 3, a counter of 0
-                // calls the function and then becomes 1.
-                if (_callReadingFunctionCounter % CallReadingFunctionCount == 0
-                    && ResponseFunction != null) ResponseFunction();
-                _callReadingFunctionCounter = (_callReadingFunctionCounter + 1) % CallReadingFunctionCount;
+                if (ResponseFunction != null) ResponseFunction();
             }
             catch (WebException e)
             {
                 ErrorMessage = e.Message;
+                // The error response holds a connection until it is closed.
+                if (e.Response != null) e.Response.Close();
                 if (ErrorFunction != null)
                 {
                     ErrorFunction();
@@ -264,14 +270,14 @@ namespace dive
         private void readCallback(IAsyncResult ar)
         {
             // Cancel is checked before and after EndRead, so after Abort no more data is written
-            // and no callback runs.
-            if (Cancel) return;
+            // and no callback runs; the response stream is closed, which frees the connection.
+            if (Cancel) { if (ar.AsyncState is Stream) (ar.AsyncState as Stream).Close(); return; }
             try
             {
                 Stream responseStream = ar.AsyncState as Stream;
                 if (responseStream == null) return;
                 int readBytes = responseStream.EndRead(ar);
-                if (Cancel) return;
+                if (Cancel) { responseStream.Close(); return; }
                 if (readBytes > 0)
                 {
                     // The buffer is reused for the next read, so this chunk must be copied before
@@ -293,15 +299,21 @@ namespace dive
                     // false inside that callback.
                     IsCompleted = true;
                 }
-                // Runs after every chunk, including the final zero-byte read.
-                if (ReadingFunction != null)
+                // Runs after every CallReadingFunctionCount-th chunk, counting the final zero-byte
+                // read. The count must be nonzero. Zero throws DivideByZeroException, which the
+                // catch below turns into an error. With a count of 3, a counter of 0 calls the
+                // function and then becomes 1.
+                if (_callReadingFunctionCounter % CallReadingFunctionCount == 0
+                    && ReadingFunction != null)
                 {
                     ReadingFunction();
                 }
+                _callReadingFunctionCounter = (_callReadingFunctionCounter + 1) % CallReadingFunctionCount;
             }
             catch (Exception e)
             {
                 ErrorMessage = e.Message;
+                if (ar.AsyncState is Stream) (ar.AsyncState as Stream).Close();
                 if (ErrorFunction != null)
                 {
                     ErrorFunction();

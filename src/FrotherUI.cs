@@ -45,9 +45,11 @@ namespace dive {
             _threadImageDownload.Start();
         }
         public static void AbortDownloadUsersIconImage() {
-            if (_threadImageDownload != null) {
-                _threadImageDownload.Abort();
-                _threadImageDownload.Join();
+            // The thread clears the field when it ends, so it is read once.
+            Thread thread = _threadImageDownload;
+            if (thread != null) {
+                thread.Abort();
+                thread.Join();
                 _threadImageDownload = null;
             }
         }

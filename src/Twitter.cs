@@ -470,7 +470,7 @@ namespace dive
                     {
                         ContentType = postvalues["Content-Type"];
                         url_parameters = postvalues["Content-Data"];
-                        wr.Headers.Add("Catch-Control", "no-cache");
+                        wr.Headers.Add("Cache-Control", "no-cache");
                     }
                     byte[] requestData;
                     if (ContentType == "application/x-www-form-urlencoded")
@@ -501,6 +501,7 @@ namespace dive
                             if (ee.Response != null)
                             {
                                 _error_message += errmsg + ee.Response.Headers["Status"] + "\n";
+                                ee.Response.Close();
                             }
                             else
                             {
@@ -563,11 +564,10 @@ namespace dive
                             {
                                 byte[] bff = new byte[512];
                                 // The body is read in 512-byte chunks until ContentLength bytes
-                                // have arrived or the stream ends. A response reporting -1 skips
-                                // the loop and yields an empty string, which callers treat like a
-                                // failure.
+                                // have arrived or the stream ends. A response reporting -1 (no
+                                // Content-Length, or chunked) is read until the stream ends.
                                 long rd = response.ContentLength;
-                                while (rd > 0)
+                                while (rd != 0)
                                 {
                                     if (AbortThread)
                                     {
@@ -606,10 +606,13 @@ namespace dive
                     if (ee.Response != null && ee.Response.Headers["Status"]!=null)
                     {
                         _error_message = ee.Response.Headers["Status"]+"\n";
+                        ee.Response.Close();
                         break;
                     }
                     else
                     {
+                        // The error response holds a pooled connection until it is closed.
+                        if (ee.Response != null) ee.Response.Close();
                         retryCount++;
                         if (retryCount > Conf.ConnectionRetryNum)
                         {
@@ -738,9 +741,9 @@ namespace dive
             {
                 if (list.Count < 20)
                 {
-                    System.IO.StreamReader sr = System.IO.File.OpenText(file);
-                    Json.JsonObject json = Json.Json.Parse(sr)[0];
-                    sr.Close();
+                    Json.JsonObject json;
+                    using (System.IO.StreamReader sr = System.IO.File.OpenText(file))
+                        json = Json.Json.Parse(sr)[0];
                     result.AddRange(dive.Twitter.JsonParseStatuses(json, list));
                 }
                 else
@@ -863,9 +866,9 @@ namespace dive
             {
                 if (list.Count < 20)
                 {
-                    System.IO.StreamReader sr = System.IO.File.OpenText(file);
-                    Json.JsonObject json = Json.Json.Parse(sr)[0];
-                    sr.Close();
+                    Json.JsonObject json;
+                    using (System.IO.StreamReader sr = System.IO.File.OpenText(file))
+                        json = Json.Json.Parse(sr)[0];
                     result.AddRange(dive.Twitter.JsonParseStatuses(json, list));
                 }
                 else
@@ -1179,7 +1182,7 @@ namespace dive
         public static void direct_messages_destory(long statusid)
         {
             string method = "POST";
-            string target = string.Format("https://api.twitter.com/1/direct_messages/destory/{0}.json", statusid);
+            string target = string.Format("https://api.twitter.com/1/direct_messages/destroy/{0}.json", statusid);
             TwitterAPI(method, target, new Dictionary<string, string>(), true);
         }
 
@@ -2355,7 +2358,6 @@ namespace dive
                 {
                     System.Net.IPAddress ip = ips.AddressList[i];
                     result = !System.Net.IPAddress.IsLoopback(ip);
-                    System.Windows.Forms.MessageBox.Show("host=" + host + ", IP=" + ip.ToString() + ", [" + result.ToString() + "]");
                     if (result == true)
                     {
                         break;

@@ -64,9 +64,11 @@ namespace dive {
 				if (File.Exists(imageFile)) {
 					try {
 						Image img;
-						Stream strm = File.OpenRead(imageFile);
-						img = new Bitmap(strm);
-						strm.Close();
+						// GDI+ needs the stream of a bitmap read from one for the bitmap's life, so
+						// a copy is kept and the file is closed, also when it doesn't decode.
+						using (Stream strm = File.OpenRead(imageFile))
+						using (Bitmap loaded = new Bitmap(strm))
+							img = new Bitmap(loaded);
 
 						ScreenImage = (Bitmap)img;
 						ImageTimestamp = System.IO.File.GetLastWriteTime(imageFile);

@@ -321,9 +321,9 @@ public partial class Router
             var user = _world.UserByIdOrName(m.Groups[1].Value);
             return user == null ? Error(404, "User not found") : Json(Json(user, me));
         }
-        if ((m = Regex.Match(path, @"^/direct_messages/(destroy|destory)/(\d+)$")).Success)
+        if ((m = Regex.Match(path, @"^/direct_messages/destroy/(\d+)$")).Success)
         {
-            var message = _world.Messages.FirstOrDefault(d => d.Id == long.Parse(m.Groups[2].Value) && (d.Sender == me || d.Recipient == me));
+            var message = _world.Messages.FirstOrDefault(d => d.Id == long.Parse(m.Groups[1].Value) && (d.Sender == me || d.Recipient == me));
             if (message == null)
                 return Error(404, "Not found");
             _world.Messages.Remove(message);

@@ -110,6 +110,11 @@ namespace Frother.Tests
             Assert.Contains("@alice/divers", Twitter.lists_memberships_filter_to_owned_lists("carol"));
             Assert.Equal("OK", Twitter.lists_members_delete(StandIn.User, "divers", "carol"));
             Assert.DoesNotContain("@alice/divers", Twitter.lists_memberships_filter_to_owned_lists("carol"));
+
+            Twitter.direct_messages_new("Gone soon", "bob", _standIn.Account);
+            long message = Statuses(Twitter.make_async_direct_messages_sent(0, 20)).Max();
+            Twitter.direct_messages_destory(message);
+            Assert.DoesNotContain(message, Statuses(Twitter.make_async_direct_messages_sent(0, 20)));
         }
     }
 }
