@@ -154,10 +154,6 @@ namespace dive
                          ;
                         Invoke(lsInvoke);
                     }
-                    // Cleared before parsing, so a click on MORE from here on starts a new
-                    // request.
-                    _async = null;
-
                     var response = Json.Json.Parse(responseData);
 
                     JsonObject list = response[0];
@@ -202,6 +198,9 @@ namespace dive
                          ;
                         Invoke(lsInvoke);
                     }
+                    // Cleared once the page is in the list, so a click on MORE from here on
+                    // starts a request for the next page.
+                    _async = null;
                 }
             );
             _async.ErrorFunction = (

@@ -183,7 +183,7 @@ namespace dive {
                         Dictionary<long, TwitterUser> users = new Dictionary<long, TwitterUser>();
                         // Only the first parsed JSON value is used.
                         Json.JsonObject json = Json.Json.Parse(responseData)[0];
-                        List<long> lists_ids = Twitter.JsonParseLists(json, lists, Twitter.Users);
+                        List<long> lists_ids = Twitter.JsonParseLists(json, lists, users);
                         // After this, reading responseData.Length throws ObjectDisposedException.
                         // The progress delegates catch that in case they run late.
                         responseData.Close();
@@ -300,7 +300,8 @@ namespace dive {
             int index = listbox.SelectedIndex;
             lsMain.SelectedIndex = -1;
 
-            if(async != null && async.IsCompleted) {
+            // A page still loading takes no second request.
+            if(async != null && !async.IsCompleted) {
                 return;
             }
 
@@ -472,13 +473,13 @@ namespace dive {
         }
 
         /// <summary>
-        /// Opens the selected list's timeline modally. The cast assumes the clicked row is a
-        /// ListBoxExRowList.
+        /// Opens the selected list's timeline modally. Other rows, such as the progress row, open
+        /// nothing.
         /// </summary>
         private void lsLists_Click(object sender, EventArgs e) {
             int index = lsMain.SelectedIndex;
 
-            if(index != -1) {
+            if(index != -1 && lsMain.Items[index] is ListBoxExRowList) {
                 using(FormListsTL fltl = new FormListsTL()) {
                     fltl.SetFullNameWithLoad(((ListBoxExRowList)lsMain.Items[index]).Item.FullName);
                     fltl.ShowDialog();

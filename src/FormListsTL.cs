@@ -120,6 +120,8 @@ namespace dive
             long since_id = 0;
 
             int n = lsMain.SelectedIndex;
+            // The request's callback clears the field when it ends, so it is read once here.
+            AsyncWebRequest running = async;
             if (n != -1)
             {
                 lsMain.SelectedIndex = -1;
@@ -127,7 +129,7 @@ namespace dive
 
                 if (lsMain.Items[n].Id == "NEW_TWEETS")
                 {
-                    if (async == null || async.IsCompleted)
+                    if (running == null || running.IsCompleted)
                     {
                         if (n + 1 < lsMain.Items.Count)
                         {
@@ -146,7 +148,7 @@ namespace dive
                     {
                         // A tap while a request is running cancels it and restores the row's
                         // label.
-                        async.Abort();
+                        running.Abort();
                         (lsMain.Items[n] as ListBoxExRowMore).Text = Language.GetString("Word", "NEW_TWEETS");
                         (lsMain.Items[n] as ListBoxExRowMore).ProgressValue = 0;
                         async = null;
@@ -157,7 +159,7 @@ namespace dive
 
                 if (lsMain.Items[n].Id == "MORE")
                 {
-                    if (async == null || async.IsCompleted)
+                    if (running == null || running.IsCompleted)
                     {
                         // MORE is only ever added after NEW_TWEETS is at index 0, so n is at least
                         // 1. With no posts shown the row above is NEW_TWEETS, the cast gives null,
@@ -171,7 +173,7 @@ namespace dive
                         GetTL(0, max_id, n);
                     }
                     else {
-                        async.Abort();
+                        running.Abort();
                         (lsMain.Items[n] as ListBoxExRowMore).Text = Language.GetString("Word", "MORE");
                         (lsMain.Items[n] as ListBoxExRowMore).ProgressValue = 0;
                         async = null;
@@ -321,6 +323,12 @@ namespace dive
                 {
                     this.Invoke(new FormInvokeControl(delegate()
                     {
+                        // The row leaves its getting state, so it can be tapped again.
+                        if (more != null)
+                        {
+                            more.Text = Language.GetString("Word", more.Id);
+                            more.ProgressValue = 0;
+                        }
                         return;
                     }));
                 }

@@ -318,6 +318,9 @@ namespace dive
                 {
                     this.Invoke(new FormInvokeControl(delegate()
                     {
+                        // The row leaves its getting state, named as a tap that cancels names it.
+                        more.ProgressValue = 0;
+                        more.Text = Language.GetString("Word", lsMain.Items[0] == more && lsMain.Items.Count > 1 ? "PREV" : "NEXT");
                     }));
                 }
                 catch (System.ObjectDisposedException)
@@ -368,9 +371,11 @@ namespace dive
         private void mnClose_Click(object sender, System.EventArgs e)
         {
             // Stops the page download first so none of its callbacks run against a closed form.
-            if (async != null && async.IsCompleted == false)
+            // The request's callback clears the field when it ends, so it is read once.
+            AsyncWebRequest running = async;
+            if (running != null && running.IsCompleted == false)
             {
-                async.Abort();
+                running.Abort();
             }
             FrotherUI.AbortDownloadUsersIconImage();
             Close();
@@ -387,10 +392,12 @@ namespace dive
 
                     // Tapping a "MORE" row while a page is loading cancels the load instead of
                     // starting another. The row text is restored from its position: the last row
-                    // is NEXT and the first is PREV.
-                    if (async != null && async.IsCompleted == false)
+                    // is NEXT and the first is PREV. The field is read once, because the request's
+                    // callback clears it when it ends.
+                    AsyncWebRequest running = async;
+                    if (running != null && running.IsCompleted == false)
                     {
-                        async.Abort();
+                        running.Abort();
                         async = null;
                         more.ProgressValue = 0;
                         if (index == lsMain.Items.Count - 1)

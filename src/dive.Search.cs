@@ -346,6 +346,7 @@ namespace dive
 
             // A tap while a request is still running cancels it instead of starting a second one.
             // The tapped row goes back to the MORE text with no progress, and nothing is fetched.
+            // A new search (idxMore -1) cancels the running request and goes on to fetch.
             if (this.async != null && !this.async.IsCompleted)
             {
                 this.async.Abort();
@@ -359,7 +360,11 @@ namespace dive
                     this.lsResult.SelectedIndex = -1;
                 }
 
-                return;
+                this.btSearch.Enabled = true;
+                if (idxMore != -1)
+                {
+                    return;
+                }
             }
 
             // Re-enabled only by the completion or error callback, so a new search cannot start
@@ -720,13 +725,14 @@ namespace dive
             int listboxIndex = lx.SelectedIndex;
             if (listboxIndex != -1)
             {
-                // Cleared on every popup so items do not pile up across openings. A MORE row gets
-                // no items at all.
+                // Cleared on every popup so items do not pile up across openings. A MORE or
+                // GETTING row gets no items at all.
                 this.cmPopup.MenuItems.Clear();
 
                 switch (this.lsResult.Items[listboxIndex].Id)
                 {
                     case "MORE":
+                    case "GETTING":
                         break;
                     default:
                         var item = new System.Windows.Forms.MenuItem();

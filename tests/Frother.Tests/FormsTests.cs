@@ -99,6 +99,62 @@ namespace Frother.Tests
         }
 
         [Fact]
+        public void SearchAgainWhileAPageLoadsFetchesTheNewSearch()
+        {
+            Ui.Run(() =>
+            {
+                using (FormSearch form = new FormSearch())
+                {
+                    form.Show();
+                    TextBox text = Ui.Field<TextBox>(form, "txSearch");
+                    Button search = Ui.Field<Button>(form, "btSearch");
+                    ListBoxEx list = Ui.Field<ListBoxEx>(form, "lsResult");
+                    _standIn.Pause(true);
+                    try
+                    {
+                        text.Text = "shed";
+                        search.PerformClick();
+                        text.Text = "song";
+                        Ui.Call(form, "btSearch_Click", search, EventArgs.Empty);
+                    }
+                    finally
+                    {
+                        _standIn.Pause(false);
+                    }
+                    Ui.Until(() => list.Items.OfType<ListBoxExRowResult>().Any());
+                    Assert.True(search.Enabled);
+                    Assert.Equal("carol", Assert.Single(list.Items.OfType<ListBoxExRowResult>()).Item.screen_name);
+                    form.Close();
+                }
+            });
+        }
+
+        [Fact]
+        public void ListMembershipsTakeATapOnTheirProgressRow()
+        {
+            Ui.Run(() =>
+            {
+                using (FormLists form = new FormLists())
+                {
+                    form.Show();
+                    ListBoxEx list = Ui.Field<ListBoxEx>(form, "lsMain");
+                    _standIn.Pause(true);
+                    try
+                    {
+                        form.SetUserListed(StandIn.User);
+                        list.ClickRow(0);
+                    }
+                    finally
+                    {
+                        _standIn.Pause(false);
+                    }
+                    Ui.Until(() => list.Items.OfType<ListBoxExRowList>().Any());
+                    form.Close();
+                }
+            });
+        }
+
+        [Fact]
         public void SettingsOkAfterARefusedCancelSaves()
         {
             int timeout = Conf.ConnectionTimeoutSec;
