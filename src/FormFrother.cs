@@ -230,6 +230,8 @@ namespace dive
                     _listbox[key].BackGroundImage = null;
                 }
                 _backgroundImage.Dispose();
+                // A theme without an image leaves no disposed bitmap to hand on below.
+                _backgroundImage = null;
             }
             if (Conf.CurrentTheme.BackGroundImage != null)
             {
@@ -858,11 +860,12 @@ namespace dive
                     responseData.Close();
                     foreach (Int64 id in users.Keys)
                     {
-                        // A cached user is replaced only by a refresh (selectedIndex -1); older
-                        // pages only add users not yet known.
+                        // A cached user is replaced only by a refresh (getnewer; selectedIndex
+                        // may point at the placeholder row by now); older pages only add users
+                        // not yet known.
                         if (Twitter.Users.ContainsKey(id))
                         {
-                            if (selectedIndex == -1)
+                            if (getnewer)
                             {
                                 Twitter.Users[id] = users[id];
                             }
@@ -3071,6 +3074,7 @@ namespace dive
                     catch (Exception ex)
                     {
                         string ss = ex.Message;
+                        MessageBox.Show(Language.GetString("Update", "FAILT_TWEET"));
                     }
                     finally
                     {
@@ -3231,7 +3235,11 @@ namespace dive
 
                 WebRequest req = WebRequest.Create(uri);
                 req.Method = method;
-                req.Headers["Authorization"] = authorize;
+                // The OAuth parameters travel in the body; an empty header is not sent.
+                if (!string.IsNullOrEmpty(authorize))
+                {
+                    req.Headers["Authorization"] = authorize;
+                }
 
                 req.Timeout = Conf.ConnectionTimeoutSec * 1000;
                 if (Conf.ProxyEnabled)
@@ -3307,7 +3315,14 @@ namespace dive
                                         Twitter.AbortThread = false;
                                         return;
                                     }
-                                    b = (byte)s.ReadByte();
+                                    int read = s.ReadByte();
+                                    // The server closing the stream ends this attempt, which
+                                    // counts toward the retries below.
+                                    if (read < 0)
+                                    {
+                                        throw new EndOfStreamException();
+                                    }
+                                    b = (byte)read;
                                     if (b != 13)
                                     {
                                         ms.WriteByte(b);

@@ -250,7 +250,7 @@ namespace dive
                                 // Mobile map link of the form m/?q=lat%2Clong, where %2C is an
                                 // encoded comma between the two numbers.
                                 url =
-                                string.Format("{0}m/?q={1}%2C{2}", maps_google_com_url, _latitude, _longitude);
+                                string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}m/?q={1}%2C{2}", maps_google_com_url, _latitude, _longitude);
                                 row = new ListBoxExRowTextTwoRows(
                                            Language.GetString("GPS", "MOBILE_GOOGLE_MAP")
                                            , url
@@ -258,7 +258,7 @@ namespace dive
                                            , true
                                                                                             );
                                 lsGps.Items.Add(row);
-                                url = string.Format("{0}?q={1}%2C{2}", maps_google_com_url, _latitude, _longitude);
+                                url = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0}?q={1}%2C{2}", maps_google_com_url, _latitude, _longitude);
                                 row = new ListBoxExRowTextTwoRows(
                                            Language.GetString("GPS", "GOOGLE_MAP")
                                            , url
@@ -287,7 +287,7 @@ namespace dive
                                             string uri = string.Format("{0}m/", maps_google_com_url);
                                             Dictionary<string, string> param =
                                                 new Dictionary<string, string>();
-                                            param.Add("q", string.Format("{0},{1}", _latitude, _longitude));
+                                            param.Add("q", string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1}", _latitude, _longitude));
                                             string ret = Twitter.TwitterAPI(
                                                                 "POST",
                                                                 uri,

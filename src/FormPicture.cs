@@ -462,9 +462,10 @@ namespace dive
                             this.Invoke(new FormInvokeControl(() =>
                             {
                                 pbDownload.Visible = false;
-                                // The bitmap is decoded from the whole downloaded stream. The
-                                // later stage replaces the earlier picture.
-                                _thumbnail = new Bitmap(requestData);
+                                // The bitmap is decoded from the whole downloaded stream, copied
+                                // into a stream of its own that stays open for the bitmap's life,
+                                // as GDI+ asks. The later stage replaces the earlier picture.
+                                _thumbnail = new Bitmap(new MemoryStream(requestData.ToArray()));
                                 SetFit();
                                 this.BackColor = Color.Gray;
                                 pbThumbnail.Visible = true;
@@ -540,8 +541,15 @@ namespace dive
                             this.Invoke(new FormInvokeControl(() =>
                             {
                                 pbDownload.Visible = false;
-                                _thumbnail = new Bitmap(requestData);
+                                // The thumbnail that this picture replaces is disposed once the
+                                // box shows the new one.
+                                Image previous = _thumbnail;
+                                _thumbnail = new Bitmap(new MemoryStream(requestData.ToArray()));
                                 SetFit();
+                                if (previous != null)
+                                {
+                                    previous.Dispose();
+                                }
                                 this.BackColor = Color.Gray;
                                 pbThumbnail.Visible = true;
                             }));
@@ -829,18 +837,21 @@ namespace dive
             // A running loader means this press only cancels the download and stops the thread,
             // and the form stays open. The worker clears this field when it finishes, so the next
             // press closes the form.
-            if (_threadLoadPicturePage != null)
+            // Both fields are read once, because the worker clears them as it finishes.
+            Thread loader = _threadLoadPicturePage;
+            AsyncWebRequest download = _asyncDownload;
+            if (loader != null)
             {
-                if( _asyncDownload != null )
+                if( download != null )
                 {
-                    _asyncDownload.Abort();
+                    download.Abort();
                     _asyncDownload = null;
                 }
                 if( pbDownload.Visible){
                     pbDownload.Visible = false;
                 }
-                _threadLoadPicturePage.Abort();
-                _threadLoadPicturePage.Join();
+                loader.Abort();
+                loader.Join();
                 _threadLoadPicturePage = null;
             }
             else
@@ -900,7 +911,8 @@ namespace dive
 
         private void pbThumbnail_MouseDown(object sender, MouseEventArgs e)
         {
-            _tapPos = new Point(e.X, e.Y);
+            // The pointer is kept in the form's coordinates, because the box moves under it.
+            _tapPos = new Point(pbThumbnail.Left + e.X, pbThumbnail.Top + e.Y);
             _imgPos = new Point(pbThumbnail.Left, pbThumbnail.Top);
             _drag = true;
         }
@@ -908,19 +920,19 @@ namespace dive
         private void pbThumbnail_MouseMove(object sender, MouseEventArgs e)
         {
             if (_drag) {
-                // The new position is the position at press time plus the pointer's movement. With
-                // the image at (0,54), a press at (100,100) and the pointer at (130,90), the image
-                // moves to (30,44).
-                pbThumbnail.Left = _imgPos.X + e.X - _tapPos.X;
-                pbThumbnail.Top = _imgPos.Y + e.Y - _tapPos.Y;
+                // The new position is the position at press time plus the pointer's movement in the
+                // form. With the image at (0,54), a press at (100,100) and the pointer at
+                // (130,90), the image moves to (30,44).
+                pbThumbnail.Left = _imgPos.X + pbThumbnail.Left + e.X - _tapPos.X;
+                pbThumbnail.Top = _imgPos.Y + pbThumbnail.Top + e.Y - _tapPos.Y;
             }
         }
 
         private void pbThumbnail_MouseUp(object sender, MouseEventArgs e)
         {
             if (_drag) {
-                pbThumbnail.Left = _imgPos.X + e.X - _tapPos.X;
-                pbThumbnail.Top = _imgPos.Y + e.Y - _tapPos.Y;
+                pbThumbnail.Left = _imgPos.X + pbThumbnail.Left + e.X - _tapPos.X;
+                pbThumbnail.Top = _imgPos.Y + pbThumbnail.Top + e.Y - _tapPos.Y;
             }
             // The drag always ends on release, even if no press was recorded.
             _drag = false;

@@ -21,6 +21,9 @@ namespace dive
 		public FormStatus()
 		{
 			InitializeComponent();
+			// The handle exists once the form is built, as on the device, so the icon thread's
+			// Invoke can run before ShowDialog.
+			CreateHandle();
 		}
 
 		protected override void Dispose( bool disposing )
@@ -319,7 +322,7 @@ namespace dive
 			regstr.Append( "|" );
             regstr.Append("(?<tweet>^https?://twitter.com(/#!)*/(?<user_id>[A-Za-z0-9_]+)/status(es)?/(?<status_id>\\d+))");
             regstr.Append("|");
-            regstr.Append("(?<user>^https?://twitter.com(/#!)*/(?<user_id>[A-Za-z_]+))");
+            regstr.Append("(?<user>^https?://twitter.com(/#!)*/(?<user_id>[A-Za-z0-9_]+))");
             regstr.Append("|");
 			regstr.Append( "(?<twitpic>^http://twitpic.com/\\w+)" );
 			regstr.Append( "|" );
@@ -450,7 +453,11 @@ namespace dive
                         }
                         if (_user.ScreenImage != null)
                         {
-                            pbImage.Image = _user.ScreenImage;
+                            // Controls are set on the UI thread only.
+                            this.Invoke(new FormInvokeControl(delegate()
+                            {
+                                pbImage.Image = _user.ScreenImage;
+                            }));
 					    }
                     }
 					catch { }
@@ -471,8 +478,9 @@ namespace dive
             lsStatus.Border.Bottom = true;
 
 			// Alternation order matters here. "list" is tried before "username" so that
-			// "@owner/slug" is not cut short at "@owner". The second "tag" alternative widens the
-			// first to any word characters, including non-ASCII ones.
+			// "@owner/slug" is not cut short at "@owner". The wider "tag" alternative, any word
+			// characters including non-ASCII ones, is tried first, so a tag is not cut short at
+			// its first non-ASCII letter.
 			StringBuilder regstr = new StringBuilder();
 			regstr.Append( "(" );
 			regstr.Append( "(?<urllink>((?<url>https?|ftp|news)(:\\/\\/[-_.!~'a-zA-Z0-9;\\/?:\\@&=+\\$,%#]+)))" );
@@ -481,9 +489,9 @@ namespace dive
 			regstr.Append( "|" );
 			regstr.Append( "(?<username>@[a-zA-Z0-9_]+)" );
 			regstr.Append( "|" );
-            regstr.Append("(?<tag>#[a-zA-Z0-9_]+)");
-            regstr.Append("|");
             regstr.Append("(?<tag>#\\w+)");
+            regstr.Append("|");
+            regstr.Append("(?<tag>#[a-zA-Z0-9_]+)");
             regstr.Append(")");
 			Regex regex = new Regex( regstr.ToString() );
 
@@ -887,9 +895,12 @@ namespace dive
                 {
                     using ( FormStatus form = new FormStatus() )
                     {
-                        form.GetStatus(long.Parse(match.Groups["status_id"].ToString()));
-                        form.ShowDialog();
-                        this.Activate();
+                        // A status that can't be fetched has been reported; no empty form opens.
+                        if (form.GetStatus(long.Parse(match.Groups["status_id"].ToString())))
+                        {
+                            form.ShowDialog();
+                            this.Activate();
+                        }
                         return;
                     }
                 }

@@ -424,8 +424,8 @@ namespace dive
                 }
                 if (_addGeoTagging)
                 {
-                    additionalParams.Add("lat", _geoLat.ToString());
-                    additionalParams.Add("long", _geoLong.ToString());
+                    additionalParams.Add("lat", _geoLat.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                    additionalParams.Add("long", _geoLong.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 }
 
                 // additionalParams already holds the untruncated text. From here on, text is at
@@ -859,9 +859,10 @@ namespace dive
                         }
                     }
 
-                    // Each link is then replaced everywhere it appears in the text, in sorted
-                    // order.
+                    // Each link is then replaced everywhere it appears in the text, in descending
+                    // order, so a link comes before a shorter one that it starts with.
                     urlList.Sort();
+                    urlList.Reverse();
 
                     // 順番に短縮URLに変換し、置き換えを行います。
                     ShortenUrl shortenUrl;

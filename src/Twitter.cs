@@ -1016,8 +1016,8 @@ namespace dive
 
             if (status.geo_enable)
             {
-                param.Add("lat", status.geo_lat.ToString());
-                param.Add("long", status.geo_long.ToString());
+                param.Add("lat", status.geo_lat.ToString(System.Globalization.CultureInfo.InvariantCulture));
+                param.Add("long", status.geo_long.ToString(System.Globalization.CultureInfo.InvariantCulture));
             }
             TwitterAPI(method, target, param, account);
         }

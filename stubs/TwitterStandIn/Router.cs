@@ -122,6 +122,9 @@ public partial class Router
             var user = _world.UserByName(pair[0]);
             return user != null && pair.Length == 2 && user.Password == pair[1] ? user : null;
         }
+        // An Authorization header of no known scheme, an empty one included, is refused.
+        if (header != null && !header.StartsWith("OAuth "))
+            return null;
         string token = call["oauth_token"];
         if (token == null || !_world.AccessTokens.TryGetValue(token, out Token access))
             return null;

@@ -52,7 +52,9 @@ namespace Frother.Tests
             Conf.AutoUpdateTime = 15;
             Conf.Save();
 
+            // Load adds the menu items it reads to those there.
             Conf.Accounts.Clear();
+            Conf.MenuItems.Clear();
             Conf.HomeTimeLineCount = 20;
             Conf.ProxyEnabled = false;
             Conf.ShortenService = 0;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -26,6 +27,8 @@ namespace Frother.Tests
             Conf.BrowserExe = Path.Combine(StandIn.Root, "stubs", "browser");
             TwitterStatus geotagged = Twitter.status_show(5005);
             string picture = "http://a0.twimg.com/profile_images/1002/bob_normal.png";
+            int dragged = 0;
+            bool emptyStatusOpened = false;
             Ui.Run(() =>
             {
                 using (FormStatus form = new FormStatus())
@@ -41,12 +44,59 @@ namespace Frother.Tests
                     rows.SelectedIndex = rows.Items.Count - 1;
                     Ui.WhenOpen("FormPicture", viewer =>
                     {
-                        Ui.Until(() => Ui.Field<PictureBox>(viewer, "pbThumbnail").Visible);
+                        PictureBox box = Ui.Field<PictureBox>(viewer, "pbThumbnail");
+                        Ui.Until(() => box.Visible);
+                        // A drag of 30 to the right; the pointer then stays, 10 into the moved box.
+                        int left = box.Left;
+                        Ui.Call(viewer, "pbThumbnail_MouseDown", box, new MouseEventArgs(MouseButtons.Left, 1, 10, 10, 0));
+                        Ui.Call(viewer, "pbThumbnail_MouseMove", box, new MouseEventArgs(MouseButtons.Left, 0, 40, 10, 0));
+                        Ui.Call(viewer, "pbThumbnail_MouseMove", box, new MouseEventArgs(MouseButtons.Left, 0, 10, 10, 0));
+                        dragged = box.Left - left;
                         Ui.Answer("Yes");
                         Ui.Call(viewer, "miOpenBrwoser_Click", null, EventArgs.Empty);
                         viewer.Close();
                     });
                     Ui.Call(form, "lsStatus_Click", null, EventArgs.Empty);
+
+                    // A link to a status that can't be fetched opens no empty status view.
+                    string missing = "http://twitter.com/bob/status/999999";
+                    rows.Items.Add(new ListBoxExRowText("Link:", missing, missing, true) { Id = "LINK:" + missing });
+                    rows.SelectedIndex = rows.Items.Count - 1;
+                    System.Windows.Forms.Timer watch = new System.Windows.Forms.Timer { Interval = 100 };
+                    watch.Tick += delegate
+                    {
+                        foreach (Form other in Application.OpenForms.Cast<Form>().Where(f => f is FormStatus && f != form && f.Visible).ToList())
+                        {
+                            emptyStatusOpened = true;
+                            other.Close();
+                        }
+                    };
+                    watch.Start();
+                    Ui.Answer("OK");
+                    Ui.Call(form, "lsStatus_Click", null, EventArgs.Empty);
+                    watch.Dispose();
+                }
+
+                // Under a locale with a decimal comma the map link keeps decimal points.
+                CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+                Environment.SetEnvironmentVariable("FROTHER_GPS", "35.6812,139.7671");
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    using (FormGps gps = new FormGps())
+                    {
+                        gps.Show();
+                        Ui.Call(gps, "btGps_Click", null, EventArgs.Empty);
+                        ListBoxEx rows = Ui.Field<ListBoxEx>(gps, "lsGps");
+                        Ui.Until(() => rows.Items.Count >= 3);
+                        Assert.Contains(rows.Items.OfType<ListBoxExRowTextTwoRows>(), r => r.Link == "http://maps.google.com/m/?q=35.6812%2C139.7671");
+                        gps.Close();
+                    }
+                }
+                finally
+                {
+                    Thread.CurrentThread.CurrentCulture = culture;
+                    Environment.SetEnvironmentVariable("FROTHER_GPS", null);
                 }
 
                 using (FormColorDialog dialog = new FormColorDialog())
@@ -69,6 +119,8 @@ namespace Frother.Tests
                     Assert.False(dialog.Cancel);
                 }
             });
+            Assert.Equal(30, dragged);
+            Assert.False(emptyStatusOpened);
             Ui.Until(() => File.Exists(log) && File.ReadAllText(log).Contains(picture));
             string opened = File.ReadAllText(log);
             Assert.Contains("http://maps.google.com/m/?q=26.2124,127.6809", opened);

@@ -87,6 +87,7 @@ namespace Frother.Tests
                         Assert.Equal(StandIn.User, Conf.SelectedUser);
                     }
                 });
+                Conf.MenuItems.Clear();
                 Conf.Load();
                 Assert.False(Conf.Accounts.ContainsKey("extra"));
             }

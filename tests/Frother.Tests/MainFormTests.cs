@@ -49,6 +49,28 @@ namespace Frother.Tests
                     Assert.True(form.Menu.MenuItems.Count >= 2);
                     Assert.DoesNotContain(form.Menu.MenuItems.Cast<MenuItem>(), item => item.Text.StartsWith("%("));
                     Assert.True(Ui.Field<Dictionary<string, ListBoxEx>>(form, "_listbox").ContainsKey("HOME"));
+
+                    // A theme with a background image, then one without, as the settings apply them.
+                    FrotherTheme theme = Conf.CurrentTheme;
+                    try
+                    {
+                        MemoryStream png = new MemoryStream();
+                        using (System.Drawing.Bitmap image = new System.Drawing.Bitmap(8, 8))
+                            image.Save(png, System.Drawing.Imaging.ImageFormat.Png);
+                        Conf.CurrentTheme = new FrotherTheme();
+                        Conf.CurrentTheme.BackGroundImage = png.ToArray();
+                        Ui.Call(form, "SetupScreen");
+                        Conf.CurrentTheme = new FrotherTheme();
+                        Ui.Call(form, "SetupScreen");
+                        ListBoxEx home = Ui.Field<Dictionary<string, ListBoxEx>>(form, "_listbox")["HOME"];
+                        using (System.Drawing.Bitmap canvas = new System.Drawing.Bitmap(home.Width, home.Height))
+                        using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(canvas))
+                            Ui.Call(home, "OnPaint", new PaintEventArgs(g, home.ClientRectangle));
+                    }
+                    finally
+                    {
+                        Conf.CurrentTheme = theme;
+                    }
                     form.Close();
                 }
             });
