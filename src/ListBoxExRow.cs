@@ -102,7 +102,8 @@ namespace dive
             if (_borderBottom)
             {
                 // Drawn on the row's last pixel row, from 0 rather than x, across the whole width.
-                g.DrawLine(new Pen(Parent.LineColor), 0, y + _height - 1, _width, y + _height - 1);
+                using (Pen pen = new Pen(Parent.LineColor))
+                    g.DrawLine(pen, 0, y + _height - 1, _width, y + _height - 1);
             }
         }
     }
@@ -193,22 +194,25 @@ namespace dive
             }
 
             int offsetPadding = 0;
-            // Icon size 0 means icons are off; text then starts one padding from the left.
+            // Icon size 0 means icons are off; text then starts one padding from the left. The
+            // offset is from x, which the drawing below adds.
             if (Conf.CurrentTheme.IconSize != 0)
             {
-                offsetPadding = x + Conf.CurrentTheme.IconSize + _paddingWidth * 2;
+                offsetPadding = Conf.CurrentTheme.IconSize + _paddingWidth * 2;
             }
             else
             {
                 offsetPadding = _paddingWidth;
             }
-            g.DrawString(_item.FullName, _fontInfo1, new SolidBrush(Conf.CurrentTheme.HeadFontColor), x + offsetPadding, y + _paddingHeight);
+            using (SolidBrush brush = new SolidBrush(Conf.CurrentTheme.HeadFontColor))
+                g.DrawString(_item.FullName, _fontInfo1, brush, x + offsetPadding, y + _paddingHeight);
 
             SizeF size = g.MeasureString(_item.FullName, _fontInfo1);
             // Private flag
             if (_item.Mode == "private")
             {
-                g.DrawString(Language.GetString("Mark", "PROTECT"), _fontInfo1, new SolidBrush(Conf.CurrentTheme.InfoFontColor), x + offsetPadding + size.Width + 10, y + _paddingHeight);
+                using (SolidBrush brush = new SolidBrush(Conf.CurrentTheme.InfoFontColor))
+                    g.DrawString(Language.GetString("Mark", "PROTECT"), _fontInfo1, brush, x + offsetPadding + size.Width + 10, y + _paddingHeight);
             }
 
             // Counts are strings; null, empty, non-numeric or overflowing values show as 0 instead
@@ -227,15 +231,17 @@ namespace dive
             catch { };
 
             // Second line: one padding below the name line.
-            g.DrawString(string.Format("{0}:{1} {2}:{3}", Language.GetString("Word", "FOLLOWING"), following, Language.GetString("Word", "FOLLOWERS"), followers), _fontInfo2, new SolidBrush(Conf.CurrentTheme.InfoFontColor), x + offsetPadding, y + _paddingHeight * 2 + _drawInfoSize1.Height);
+            using (SolidBrush brush = new SolidBrush(Conf.CurrentTheme.InfoFontColor))
+                g.DrawString(string.Format("{0}:{1} {2}:{3}", Language.GetString("Word", "FOLLOWING"), following, Language.GetString("Word", "FOLLOWERS"), followers), _fontInfo2, brush, x + offsetPadding, y + _paddingHeight * 2 + _drawInfoSize1.Height);
 
             if (!string.IsNullOrEmpty(_item.Description))
             {
                 // Newlines are dropped so the description stays on the one line reserved for it in
                 // NewHeight.
-                g.DrawString(_item.Description.Replace("\n", ""),
-       _fontInfo2, new SolidBrush(Conf.CurrentTheme.InfoFontColor),
-       x + offsetPadding, y + _paddingHeight * 3 + _drawInfoSize1.Height + _drawInfoSize2.Height);
+                using (SolidBrush brush = new SolidBrush(Conf.CurrentTheme.InfoFontColor))
+                    g.DrawString(_item.Description.Replace("\n", ""),
+           _fontInfo2, brush,
+           x + offsetPadding, y + _paddingHeight * 3 + _drawInfoSize1.Height + _drawInfoSize2.Height);
             }
 
             TwitterUser user = _item.User;
@@ -251,7 +257,8 @@ namespace dive
             }
 
             // Borrom Border
-            g.DrawLine(new Pen(_parent.LineColor), 0, y + _height - 1, _width, y + _height - 1);
+            using (Pen pen = new Pen(_parent.LineColor))
+                g.DrawLine(pen, 0, y + _height - 1, _width, y + _height - 1);
         }
     }
 
@@ -365,7 +372,8 @@ namespace dive
                 if (_lastGet == true)
                 {
                     //Effect description here
-                    g.FillRectangle(new SolidBrush(Conf.CurrentTheme.SelectedBackColor), x, y, _width, _height);
+                    using (SolidBrush brush = new SolidBrush(Conf.CurrentTheme.SelectedBackColor))
+                        g.FillRectangle(brush, x, y, _width, _height);
                 }
             }
 
@@ -377,7 +385,8 @@ namespace dive
             // as not set.
             if (user.Protected == "true")
             {
-                g.DrawString(Language.GetString("Mark", "PROTECT"), _fontInfo1, new SolidBrush(Conf.CurrentTheme.InfoFontColor), x + Conf.CurrentTheme.IconSize + _paddingWidth * 2 + size.Width + 10, y + _paddingHeight);
+                using (SolidBrush brush = new SolidBrush(Conf.CurrentTheme.InfoFontColor))
+                    g.DrawString(Language.GetString("Mark", "PROTECT"), _fontInfo1, brush, x + Conf.CurrentTheme.IconSize + _paddingWidth * 2 + size.Width + 10, y + _paddingHeight);
             }
 
             // Flag Follow
@@ -385,7 +394,8 @@ namespace dive
             {
                 // Right-aligned one padding in from the row's right edge, using the width measured
                 // in NewHeight.
-                g.DrawString(Language.GetString("Mark", "FOLLOWING"), _fontInfo1, new SolidBrush(Conf.CurrentTheme.InfoFontColor), x + _width - _drawInfoSize1.Width - _paddingWidth, y + _paddingHeight);
+                using (SolidBrush brush = new SolidBrush(Conf.CurrentTheme.InfoFontColor))
+                    g.DrawString(Language.GetString("Mark", "FOLLOWING"), _fontInfo1, brush, x + _width - _drawInfoSize1.Width - _paddingWidth, y + _paddingHeight);
             }
 
             // Name
@@ -406,11 +416,13 @@ namespace dive
             }
             if (!string.IsNullOrEmpty(s))
             {
-                g.DrawString(s, _fontInfo2, new SolidBrush(Conf.CurrentTheme.HeadFontColor), x + Conf.CurrentTheme.IconSize + _paddingWidth * 2, y + _paddingHeight * 2 + _drawInfoSize1.Height);
+                using (SolidBrush brush = new SolidBrush(Conf.CurrentTheme.HeadFontColor))
+                    g.DrawString(s, _fontInfo2, brush, x + Conf.CurrentTheme.IconSize + _paddingWidth * 2, y + _paddingHeight * 2 + _drawInfoSize1.Height);
             }
 
             // Screen name
-            g.DrawString(user.ScreenName, _fontInfo1, new SolidBrush(Conf.CurrentTheme.HeadFontColor), x + Conf.CurrentTheme.IconSize + _paddingWidth * 2, y + _paddingHeight);
+            using (SolidBrush brush = new SolidBrush(Conf.CurrentTheme.HeadFontColor))
+                g.DrawString(user.ScreenName, _fontInfo1, brush, x + Conf.CurrentTheme.IconSize + _paddingWidth * 2, y + _paddingHeight);
 
             // Status text goes below the info lines. This must use the same condition as
             // NewHeight, or the text overlaps or leaves a gap.
@@ -437,7 +449,8 @@ namespace dive
             }
 
             // Borrom Border
-            g.DrawLine(new Pen(Parent.LineColor), 0, y + _height - 1, _width, y + _height - 1);
+            using (Pen pen = new Pen(Parent.LineColor))
+                g.DrawLine(pen, 0, y + _height - 1, _width, y + _height - 1);
         }
     }
 }

@@ -148,11 +148,14 @@ namespace dive
             if (ProgressMax > 0 && ProgressValue > 0)
             {
                 int w = (int)(_width * Math.Min(ProgressValue, ProgressMax) / ProgressMax);
-                g.FillRectangle(new SolidBrush(_parent.SelectedBackColor), x, y + _height - 4, w, 3);
+                using (SolidBrush brush = new SolidBrush(_parent.SelectedBackColor))
+                    g.FillRectangle(brush, x, y + _height - 4, w, 3);
             }
             SizeF size = _text.MeasureString(fontText);
-            g.DrawString(_text, fontText, new SolidBrush(_parent.ForeColor), x + (_width - size.Width) / 2, y + vpadding);
-            g.DrawLine(new Pen(_parent.LineColor), 0, y + _height - 1, _width, y + _height - 1);
+            using (SolidBrush brush = new SolidBrush(_parent.ForeColor))
+                g.DrawString(_text, fontText, brush, x + (_width - size.Width) / 2, y + vpadding);
+            using (Pen pen = new Pen(_parent.LineColor))
+                g.DrawLine(pen, 0, y + _height - 1, _width, y + _height - 1);
         }
     }
 

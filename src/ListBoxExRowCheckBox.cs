@@ -178,22 +178,25 @@ namespace dive
 			int v = (_height - h) / 2;
 
 			// 文字列の描画
-			g.DrawString(
-					_text, _fontText, new SolidBrush(Parent.ForeColor),
-					x + _imageSize + _paddingH, y + v);
+			using (SolidBrush brush = new SolidBrush(Parent.ForeColor))
+				g.DrawString(
+						_text, _fontText, brush,
+						x + _imageSize + _paddingH, y + v);
 
 			if( 0 < _heightDesc )
 			{
-				g.DrawString(
-						_desc, _fontDesc, new SolidBrush(Parent.ForeColor),
-						x + _imageSize + _paddingH, y + v + _heightText + _spacingV);
+				using (SolidBrush brush = new SolidBrush(Parent.ForeColor))
+					g.DrawString(
+							_desc, _fontDesc, brush,
+							x + _imageSize + _paddingH, y + v + _heightText + _spacingV);
 			}
 
 			// チェックボックスの描画
 			int rectSize = (int)( _imageSize * 0.5 );
 			// The square is half the column (32 px), centred both in the image column and in the
 			// row height.
-			g.DrawRectangle(new Pen(Color.Black), x + (_imageSize - rectSize)/2, y + (_height - rectSize)/2, rectSize, rectSize);
+			using (Pen pen = new Pen(Color.Black))
+				g.DrawRectangle(pen, x + (_imageSize - rectSize)/2, y + (_height - rectSize)/2, rectSize, rectSize);
 
 			if( _value )
 			{
@@ -204,12 +207,14 @@ namespace dive
 				pts[1] = new Point(x + _imageSize / 2                      , y + (_height - (_height - rectSize)/2));
 				pts[2] = new Point(x + (_imageSize - rectSize)/2 + rectSize, y + (_height - rectSize)/2);
 
-				g.DrawLines(new Pen(Color.LightGreen, 8), pts);
+				using (Pen pen = new Pen(Color.LightGreen, 8))
+					g.DrawLines(pen, pts);
 			}
 
 			// The separator sits on the row's last pixel row, the extra 1 px reserved in
 			// NewHeight.
-			g.DrawLine(new Pen(Parent.LineColor), 0, y + _height - 1, _width, y + _height - 1);
+			using (Pen pen = new Pen(Parent.LineColor))
+				g.DrawLine(pen, 0, y + _height - 1, _width, y + _height - 1);
 		}
 
 	}
@@ -260,9 +265,9 @@ namespace dive
 						continue;
 					}
 
-					// The greedy key keeps spaces before '=': "OK = Yes" gives key "OK " and value
-					// "Yes".
-					m = Regex.Match(line, "^(.+)\\s*=\\s*(.*)$");   // key = value
+					// The key ends at the first '=' and leaves out the spaces around it: "OK = Yes"
+					// gives key "OK" and value "Yes", and "URL=a=b" gives "URL" and "a=b".
+					m = Regex.Match(line, "^(.+?)\\s*=\\s*(.*)$");   // key = value
 					if( m.Success )
 					{
 						k = m.Groups[1].ToString();

@@ -22,9 +22,9 @@ namespace dive {
 			                 
 			try{
 				// ファイルから画像取得
-				FileStream fs = new FileStream(_file, FileMode.Open, FileAccess.Read);
-				_image = new Bitmap(fs);
-				fs.Close();
+				// The file is closed also when it doesn't decode.
+				using(FileStream fs = new FileStream(_file, FileMode.Open, FileAccess.Read))
+					_image = new Bitmap(fs);
 
 				sizeThumbnail = new Size(_image.Width * Height / _image.Height, Height);
 			}catch{
@@ -87,10 +87,12 @@ namespace dive {
 				g.DrawImage( _image, destrect, srcrect, GraphicsUnit.Pixel);
 			}
 
-			g.DrawString(_text, fontBody, new SolidBrush(Parent.ForeColor), x + hpadding, y + vpadding);
+			using (SolidBrush brush = new SolidBrush(Parent.ForeColor))
+				g.DrawString(_text, fontBody, brush, x + hpadding, y + vpadding);
 
 			if (this._borderBottom) {
-				g.DrawLine(new Pen(Parent.LineColor), 0, y + this._height - 1, this._width, y + this._height - 1);
+				using (Pen pen = new Pen(Parent.LineColor))
+					g.DrawLine(pen, 0, y + this._height - 1, this._width, y + this._height - 1);
 			}
 		}
 	}

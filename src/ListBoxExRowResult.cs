@@ -71,6 +71,11 @@ namespace dive
             // Three paddings cover the gaps left of the icon, between icon and text, and on the
             // right. Width 240 with IconSize 48 gives 240 - 30 - 48 = 162.
             int txtWidth = base.Width - _paddingWidth * 3 - Conf.CurrentTheme.IconSize;
+            // The font it replaces is disposed, as each call makes a new one.
+            if (_fontText != null)
+            {
+                _fontText.Dispose();
+            }
             _fontText = new Font(Conf.CurrentTheme.TextFontName, Conf.CurrentTheme.TextFontSize, FontStyle.Regular);
             _drawTextSize = GraphicExtentions.MeasureString(_item.title, _fontText,
                             new Rectangle(0, 0, txtWidth, 1));
@@ -88,10 +93,16 @@ namespace dive
         public override void Draw(Graphics g, int x, int y, bool tinydraw, bool selected)
         {
             // Recreated on every draw so that the current theme's font is used.
+            // The font it replaces is disposed, as each call makes a new one.
+            if (_fontText != null)
+            {
+                _fontText.Dispose();
+            }
             _fontText = new Font(Conf.CurrentTheme.TextFontName, Conf.CurrentTheme.TextFontSize, FontStyle.Regular);
-            g.DrawString(_item.author_name, Twitter.InformationFontStyle,
-                    new SolidBrush(Conf.CurrentTheme.HeadFontColor), x + Conf.CurrentTheme.IconSize + _paddingWidth * 2,
-                    y + _paddingHeight);
+            using (SolidBrush brush = new SolidBrush(Conf.CurrentTheme.HeadFontColor))
+                g.DrawString(_item.author_name, Twitter.InformationFontStyle,
+                        brush, x + Conf.CurrentTheme.IconSize + _paddingWidth * 2,
+                        y + _paddingHeight);
             //本文の描画
             GraphicExtentions.DrawText(g, _item.title, _fontText, Conf.CurrentTheme.TextFontColor,
                     new Rectangle(x + Conf.CurrentTheme.IconSize + _paddingWidth * 2,
@@ -111,9 +122,10 @@ namespace dive
                 dateStr = _item.published.AddSeconds(Conf.Accounts[Conf.SelectedUser].utc_offset).ToString("yy/MM/dd HH:mm");
             }
             string infoStr = string.Format("{0} {1}", dateStr, _item.footer);
-            g.DrawString(infoStr, Twitter.InformationFontStyle,
-                new SolidBrush(Conf.CurrentTheme.InfoFontColor), x + Conf.CurrentTheme.IconSize + _paddingWidth * 2,
-                y + _paddingHeight*2+_drawTextSize.Height+Twitter.InformationFontSize.Height);
+            using (SolidBrush brush = new SolidBrush(Conf.CurrentTheme.InfoFontColor))
+                g.DrawString(infoStr, Twitter.InformationFontStyle,
+                    brush, x + Conf.CurrentTheme.IconSize + _paddingWidth * 2,
+                    y + _paddingHeight*2+_drawTextSize.Height+Twitter.InformationFontSize.Height);
             //画像がダウンロード済ならば画像の描画
             if (Conf.CurrentTheme.IconSize != 0 && _screenImage != null)
             {
@@ -125,7 +137,8 @@ namespace dive
                 g.DrawImage(_screenImage, dest, src, GraphicsUnit.Pixel);
             }
             //区切り線
-            g.DrawLine(new Pen(Conf.CurrentTheme.LineColor), 0, y + _height - 1, _width, y + _height - 1);
+            using (Pen pen = new Pen(Conf.CurrentTheme.LineColor))
+                g.DrawLine(pen, 0, y + _height - 1, _width, y + _height - 1);
         }
     }
 }

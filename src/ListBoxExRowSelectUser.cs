@@ -41,9 +41,9 @@ namespace dive
             {
                 try
                 {
-                    var fs = new FileStream(filename, FileMode.Open, FileAccess.Read);
-                    _user_image = new Bitmap(fs);
-                    fs.Close();
+                    // The file is closed also when it doesn't decode.
+                    using (var fs = new FileStream(filename, FileMode.Open, FileAccess.Read))
+                        _user_image = new Bitmap(fs);
                 }
                 catch
                 {
@@ -87,7 +87,8 @@ namespace dive
                 Rectangle destRect = new Rectangle(x + _paddingWidth,
                                                  y + _paddingHeight, _iconSize, _iconSize);
 
-                g.FillRectangle(new SolidBrush(Color.LightGray), destRect);
+                using (SolidBrush brush = new SolidBrush(Color.LightGray))
+                    g.FillRectangle(brush, destRect);
             }
             string infoLine;
             infoLine = _screen_name;
@@ -95,9 +96,11 @@ namespace dive
             if (_selected) infoLine = "[" + infoLine + "]";
             if (_default) infoLine += " *";
             // The text is centred against the icon: y + (48 - text height) / 2 + 8.
-            g.DrawString(infoLine, _textFont, new SolidBrush(fanguararundColor), x + _iconSize + _paddingWidth * 2, y + (_iconSize - _fontSize.Height) / 2 + _paddingHeight);
+            using (SolidBrush brush = new SolidBrush(fanguararundColor))
+                g.DrawString(infoLine, _textFont, brush, x + _iconSize + _paddingWidth * 2, y + (_iconSize - _fontSize.Height) / 2 + _paddingHeight);
 
-            g.DrawLine(new Pen(_parent.LineColor), 0, y + Height - 1, _width, y + Height - 1);
+            using (Pen pen = new Pen(_parent.LineColor))
+                g.DrawLine(pen, 0, y + Height - 1, _width, y + Height - 1);
         }
     }
 }

@@ -74,6 +74,11 @@ namespace dive
             // For example, width 240, padding 10 and icon 48 give a text width of 162.
             int textWidth = this.Width - _paddingWidth * 3 - Conf.CurrentTheme.IconSize;
 
+            // The font it replaces is disposed, as each call makes a new one.
+            if (_fontText != null)
+            {
+                _fontText.Dispose();
+            }
             _fontText = new Font(Conf.CurrentTheme.TextFontName, Conf.CurrentTheme.TextFontSize, FontStyle.Regular);
             _drawTextSize = GraphicExtentions.MeasureString(_item.Text, _fontText, new Rectangle(0, 0, textWidth, 1));
             // Forces the full column width so drawing never wraps narrower than the measured text.
@@ -94,12 +99,18 @@ namespace dive
         /// </summary>
         public override void Draw(Graphics g, int x, int y, bool tinydraw, bool selected)
         {
+            // The font it replaces is disposed, as each call makes a new one.
+            if (_fontText != null)
+            {
+                _fontText.Dispose();
+            }
             _fontText = new Font(Conf.CurrentTheme.TextFontName, Conf.CurrentTheme.TextFontSize, FontStyle.Regular);
 
             // truncated
             if (_item.Truncated == "true")
             {
-                g.FillRectangle(new SolidBrush(Color.FromArgb(192, 192, 192)), x, y, _width, _height);
+                using (SolidBrush brush = new SolidBrush(Color.FromArgb(192, 192, 192)))
+                    g.FillRectangle(brush, x, y, _width, _height);
             }
 
             if (!selected && _lastGet)
@@ -107,7 +118,8 @@ namespace dive
                 // Skips the fill when the "newer" colour equals the normal background.
                 if (Conf.CurrentTheme.BackgroundColor != Conf.CurrentTheme.NewerBackColor)
                 {
-                    g.FillRectangle(new SolidBrush(Conf.CurrentTheme.NewerBackColor), x, y, _width, _height);
+                    using (SolidBrush brush = new SolidBrush(Conf.CurrentTheme.NewerBackColor))
+                        g.FillRectangle(brush, x, y, _width, _height);
                 }
             }
 
@@ -125,7 +137,8 @@ namespace dive
 
             int leftpos = x + Conf.CurrentTheme.IconSize + _paddingWidth * 2;
 
-            g.DrawString(string.Format("To: {0} ({1})", to.ScreenName, to.Name), Twitter.InformationFontStyle, new SolidBrush(Conf.CurrentTheme.HeadFontColor), x + Conf.CurrentTheme.IconSize + _paddingWidth * 2, y + _paddingHeight);
+            using (SolidBrush brush = new SolidBrush(Conf.CurrentTheme.HeadFontColor))
+                g.DrawString(string.Format("To: {0} ({1})", to.ScreenName, to.Name), Twitter.InformationFontStyle, brush, x + Conf.CurrentTheme.IconSize + _paddingWidth * 2, y + _paddingHeight);
             GraphicExtentions.DrawText(g, target.Text, _fontText, Conf.CurrentTheme.TextFontColor, new Rectangle(leftpos, y + _paddingHeight + (int)Twitter.InformationFontSize.Height, (int)_drawTextSize.Width, (int)_drawTextSize.Height));
 
             string drawtime = "";
@@ -156,7 +169,8 @@ namespace dive
 
             // The footer sits below the header line and the text block, three paddings from the
             // top.
-            g.DrawString(footer, Twitter.InformationFontStyle, new SolidBrush(Conf.CurrentTheme.InfoFontColor), leftpos, (y + _paddingHeight * 3 + _drawTextSize.Height + Twitter.InformationFontSize.Height));
+            using (SolidBrush brush = new SolidBrush(Conf.CurrentTheme.InfoFontColor))
+                g.DrawString(footer, Twitter.InformationFontStyle, brush, leftpos, (y + _paddingHeight * 3 + _drawTextSize.Height + Twitter.InformationFontSize.Height));
 
             // icon
             if (Conf.CurrentTheme.IconSize != 0)
@@ -176,11 +190,13 @@ namespace dive
                 SizeF fsize = g.MeasureString(st, Twitter.InformationFontStyle);
                 // Right-aligned against the row's full width, less the padding and 10 more pixels.
                 int rt_x = _width - rt_width - (int)fsize.Width - _paddingWidth - 10;
-                g.DrawString(st, Twitter.InformationFontStyle, new SolidBrush(Conf.CurrentTheme.InfoFontColor), rt_x, y + _paddingHeight);
+                using (SolidBrush brush = new SolidBrush(Conf.CurrentTheme.InfoFontColor))
+                    g.DrawString(st, Twitter.InformationFontStyle, brush, rt_x, y + _paddingHeight);
             }
 
             // The separator occupies the last pixel row of this row.
-            g.DrawLine(new Pen(Conf.CurrentTheme.LineColor), 0, y + _height - 1, _width, y + _height - 1);
+            using (Pen pen = new Pen(Conf.CurrentTheme.LineColor))
+                g.DrawLine(pen, 0, y + _height - 1, _width, y + _height - 1);
         }
     }
 }

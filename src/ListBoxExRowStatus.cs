@@ -70,6 +70,10 @@ namespace dive {
             int text_width = base.Width - _paddingWidth * 3 - Conf.CurrentTheme.IconSize;
             // FontSizeの変更によっては ListBoxExRowStatus().Height が狂ったままになる場合がある
 
+            // The font it replaces is disposed, as each call makes a new one.
+            if(_fontText != null) {
+                _fontText.Dispose();
+            }
             _fontText = new Font(Conf.CurrentTheme.TextFontName, Conf.CurrentTheme.TextFontSize, FontStyle.Regular);
 
             if(Status.ReTweeted != null) {
@@ -99,13 +103,15 @@ namespace dive {
             //トラすタスなら薄くする
             if(Status.Truncated == "true") {
                 // Compared as the string "true"; any other value draws no gray fill.
-                g.FillRectangle(new SolidBrush(Color.FromArgb(192, 192, 192)), x, y, _width, _height);
+                using (SolidBrush brush = new SolidBrush(Color.FromArgb(192, 192, 192)))
+                    g.FillRectangle(brush, x, y, _width, _height);
             }
 
             // The newer-item fill is skipped for the selected row and when it would match the
             // background.
             if(!selected && LastGet && Conf.CurrentTheme.BackgroundColor != Conf.CurrentTheme.NewerBackColor) {
-                g.FillRectangle(new SolidBrush(Conf.CurrentTheme.NewerBackColor), x, y, _width, _height);
+                using (SolidBrush brush = new SolidBrush(Conf.CurrentTheme.NewerBackColor))
+                    g.FillRectangle(brush, x, y, _width, _height);
             }
             TwitterStatus t_status = Status;
             TwitterUser re_status = null;
@@ -119,13 +125,15 @@ namespace dive {
 
             //自分のツイート
             if(user.ScreenName == Conf.SelectedUser) {
-                g.FillRectangle(new SolidBrush(Conf.CurrentTheme.MyTweetColor), x + 2, y + _paddingHeight, 5, _height - (_paddingHeight * 2));
+                using (SolidBrush brush = new SolidBrush(Conf.CurrentTheme.MyTweetColor))
+                    g.FillRectangle(brush, x + 2, y + _paddingHeight, 5, _height - (_paddingHeight * 2));
             }
             //返信のツイート
             if(t_status.InreplyToScreenName == Conf.SelectedUser || t_status.Text.IndexOf(Conf.SelectedUser) != -1) {
                 // Any occurrence of the selected user name in the text counts as a reply. This bar
                 // is drawn over the own-tweet bar in the same place.
-                g.FillRectangle(new SolidBrush(Conf.CurrentTheme.ReplyColor), x + 2, y + _paddingHeight, 5, _height - (_paddingHeight * 2));
+                using (SolidBrush brush = new SolidBrush(Conf.CurrentTheme.ReplyColor))
+                    g.FillRectangle(brush, x + 2, y + _paddingHeight, 5, _height - (_paddingHeight * 2));
             }
 
             int info_width = (_width - (Conf.CurrentTheme.IconSize + (_paddingWidth * 2)));
@@ -164,7 +172,8 @@ namespace dive {
                 info_width -= (int)info_size.Width + _paddingWidth;
 
                 int info_head_x = (_width - info_head_fill);
-                g.DrawString(geo_text, Twitter.InformationFontStyle, new SolidBrush(Conf.CurrentTheme.InfoFontColor), info_head_x, y + _paddingHeight);
+                using (SolidBrush brush = new SolidBrush(Conf.CurrentTheme.InfoFontColor))
+                    g.DrawString(geo_text, Twitter.InformationFontStyle, brush, info_head_x, y + _paddingHeight);
             }
 
             int info_x = x + Conf.CurrentTheme.IconSize + (_paddingWidth * 2);
@@ -200,7 +209,8 @@ namespace dive {
             }
             string info_text = String.Format("{0} {1}", time_text, t_status.Footer);
             // The info line sits below the header and the text, with three paddings in total.
-            g.DrawString(info_text, Twitter.InformationFontStyle, new SolidBrush(Conf.CurrentTheme.InfoFontColor), info_x, y + (_paddingHeight * 3) + _drawTextSize.Height + Twitter.InformationFontSize.Height);
+            using (SolidBrush brush = new SolidBrush(Conf.CurrentTheme.InfoFontColor))
+                g.DrawString(info_text, Twitter.InformationFontStyle, brush, info_x, y + (_paddingHeight * 3) + _drawTextSize.Height + Twitter.InformationFontSize.Height);
 
 
             //ユーザのアイコンを貼る
@@ -211,7 +221,8 @@ namespace dive {
             }
 
             //罫線
-            g.DrawLine(new Pen(Conf.CurrentTheme.LineColor), 0, y + _height - 1, _width, y + _height - 1);
+            using (Pen pen = new Pen(Conf.CurrentTheme.LineColor))
+                g.DrawLine(pen, 0, y + _height - 1, _width, y + _height - 1);
         }
     }
 }

@@ -85,10 +85,8 @@ namespace dive
 
             // The height is the taller text plus vpadding above and below. A 30 px body gives 62.
             // If nothing is measured, the row falls back to 72.
-            if (sizeBody.Height > 0)
-                this.Height = (int)sizeBody.Height + vpadding * 2;
-            else if (sizeHead.Height > 0)
-                this.Height = (int)sizeHead.Height + vpadding * 2;
+            if (sizeBody.Height > 0 || sizeHead.Height > 0)
+                this.Height = (int)System.Math.Max(sizeBody.Height, sizeHead.Height) + vpadding * 2;
             else
                 this.Height = 72; 
 
@@ -101,8 +99,9 @@ namespace dive
 		public override void Draw(Graphics g, int x, int y, bool tinydraw, bool selected)
 		{
 			//タイトルを表示
-			g.DrawString(_head, ListBoxExRowText.fontHead, new SolidBrush(this.Parent.ForeColor),
-				x + hpadding, y + vpadding);
+			using (SolidBrush brush = new SolidBrush(this.Parent.ForeColor))
+				g.DrawString(_head, ListBoxExRowText.fontHead, brush,
+					x + hpadding, y + vpadding);
 			//本文を表示
 			GraphicExtentions.DrawText(g, _body, ListBoxExRowText.fontBody,
 				this.Parent.ForeColor,
@@ -110,7 +109,8 @@ namespace dive
 				(int)sizeBody.Width, (int)sizeBody.Height));
 			//ボーダー
 			if (_borderBottom)
-				g.DrawLine(new Pen(this.Parent.LineColor), 0, y + this._height - 1, _width, y + this._height - 1);
+				using (Pen pen = new Pen(this.Parent.LineColor))
+					g.DrawLine(pen, 0, y + this._height - 1, _width, y + this._height - 1);
 		}
 
 	}

@@ -70,6 +70,11 @@ namespace dive
 
         public override void Draw(Graphics g, int x, int y, bool tinydraw, bool selected)
         {
+            // The font it replaces is disposed, as each call makes a new one.
+            if (_fontText != null)
+            {
+                _fontText.Dispose();
+            }
             _fontText = new Font(Conf.CurrentTheme.TextFontName, (float)Conf.CurrentTheme.TextFontSize, FontStyle.Regular);
 
             GraphicExtentions.DrawText(g, _body, _fontText, Conf.CurrentTheme.TextFontColor, new Rectangle(x + _paddingWidth, y + _paddingHeight, (int)(_drawTextSize.Width), (int)(_drawTextSize.Height)));
@@ -97,9 +102,11 @@ namespace dive
             }
             string infoLine = string.Format("{0} {1}", time, Item.Footer);
             
-            g.DrawString(infoLine, Twitter.InformationFontStyle, new SolidBrush(Conf.CurrentTheme.InfoFontColor), x + _paddingWidth, y + _paddingHeight * 2 + _drawTextSize.Height);
+            using (SolidBrush brush = new SolidBrush(Conf.CurrentTheme.InfoFontColor))
+                g.DrawString(infoLine, Twitter.InformationFontStyle, brush, x + _paddingWidth, y + _paddingHeight * 2 + _drawTextSize.Height);
             // The separator is drawn on the last pixel row of this row.
-            g.DrawLine(new Pen(Parent.LineColor), 0, y + _height - 1, _width, y + _height - 1);
+            using (Pen pen = new Pen(Parent.LineColor))
+                g.DrawLine(pen, 0, y + _height - 1, _width, y + _height - 1);
         }
     }
 }

@@ -14,13 +14,15 @@ namespace Frother.Tests
         public void LanguageLoadReadsCategoriesAndSkipsComments()
         {
             string file = Path.GetTempFileName();
-            File.WriteAllText(file, "TOP=root value\r\n; COMMENT=no\r\n[Word]\r\nOK=Yes\r\nOK=Again\r\n[Other]\r\nOK=Other yes\n");
+            File.WriteAllText(file, "TOP=root value\r\n; COMMENT=no\r\n[Word]\r\nOK=Yes\r\nOK=Again\r\nSPACED = with spaces\r\nURL=a?b=c\r\n[Other]\r\nOK=Other yes\n");
             try
             {
                 Language.Load(file);
                 Assert.Equal("root value", Language.GetString("root", "TOP"));
                 Assert.Equal("Again", Language.GetString("Word", "OK"));
                 Assert.Equal("Other yes", Language.GetString("Other", "OK"));
+                Assert.Equal("with spaces", Language.GetString("Word", "SPACED"));
+                Assert.Equal("a?b=c", Language.GetString("Word", "URL"));
                 Assert.Equal("%(Word/COMMENT)", Language.GetString("Word", "COMMENT"));
                 Assert.Equal("%(Word/MISSING)", Language.GetString("Word", "MISSING"));
             }

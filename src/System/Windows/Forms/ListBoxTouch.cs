@@ -232,6 +232,9 @@ namespace System.Windows.Forms
                         break;
 
                     case Keys.Up:
+                        // An empty list has no row to go up to.
+                        if (Items.Count == 0)
+                            break;
                         selected = _selectedIndex;
 
                         if (selected == -1)
@@ -419,8 +422,8 @@ namespace System.Windows.Forms
             if (RowHeight > 0)
                 from = top / RowHeight;
 
-            // Assigning a different value raises ValueChanged, which resets _scrollTop to from *
-            // RowHeight. The offset below reads _scrollTop after that.
+            // Assigning a different value raises ValueChanged, which leaves _scrollTop as it is,
+            // because the value is already _scrollTop's row. The offset below keeps the part row.
             this._scrollbar.Value = from;
 
             // The first row starts partly above the top. For example, _scrollTop 100 and row
@@ -428,7 +431,8 @@ namespace System.Windows.Forms
             row_height = -(_scrollTop - from * RowHeight);
 
             // clear
-            g.FillRectangle(new SolidBrush(Color.White), 0, 0, Width, Height);
+            using (SolidBrush brush = new SolidBrush(Color.White))
+                g.FillRectangle(brush, 0, 0, Width, Height);
 
 
             for (int i = from; i < Items.Count; i++)
@@ -438,7 +442,8 @@ namespace System.Windows.Forms
                 if (i == _selectedIndex)
                 {
                     // Inset 2 pixels so neighbouring selections do not touch.
-                    g.FillRectangle(new SolidBrush(SelectedBackColor), x + 2, row_height + offset * RowHeight + 2, this.Width - 4, this.RowHeight - 4);
+                    using (SolidBrush brush = new SolidBrush(SelectedBackColor))
+                        g.FillRectangle(brush, x + 2, row_height + offset * RowHeight + 2, this.Width - 4, this.RowHeight - 4);
                 }
 
                 if (!this.Enabled)
@@ -452,7 +457,8 @@ namespace System.Windows.Forms
                 }
 
                 // Centres the text vertically within the row.
-                g.DrawString(Items[i].ToString(), this.Font, new SolidBrush(color), x + PaddingH, row_height + offset * this.RowHeight + (this.RowHeight - fontHeight) / 2);
+                using (SolidBrush brush = new SolidBrush(color))
+                    g.DrawString(Items[i].ToString(), this.Font, brush, x + PaddingH, row_height + offset * this.RowHeight + (this.RowHeight - fontHeight) / 2);
 
                 // Stops a couple of rows past the number that fit, which covers partial rows at
                 // both ends.
@@ -461,10 +467,15 @@ namespace System.Windows.Forms
             }
 
             // The pen width scales with DPI: about 1.5 pixels at 96 dpi and 3 at 192.
-            g.DrawRectangle(new Pen(Color.Black, g.DpiX * 0.016f), 0, 0, Width - 1, Height - 1);
+            using (Pen pen = new Pen(Color.Black, g.DpiX * 0.016f))
+                g.DrawRectangle(pen, 0, 0, Width - 1, Height - 1);
 
             if (_offscreen != null)
+            {
                 e.Graphics.DrawImage(this._offscreen, 0, 0);
+                // The offscreen bitmap's Graphics is made for this paint alone.
+                g.Dispose();
+            }
         }
 
         /// <summary>
@@ -527,8 +538,10 @@ namespace System.Windows.Forms
         /// </summary>
         public void ScrollBar_ValueChanged(object sender, EventArgs e)
         {
-            // The scroll bar counts rows, and _scrollTop counts pixels.
-            this._scrollTop = _scrollbar.Value * this.RowHeight;
+            // The scroll bar counts rows, and _scrollTop counts pixels. A value that is already
+            // _scrollTop's row, as OnPaint sets it, keeps the pixel offset within the row.
+            if (this.RowHeight == 0 || _scrollbar.Value != this._scrollTop / this.RowHeight)
+                this._scrollTop = _scrollbar.Value * this.RowHeight;
             Invalidate();
         }
 
