@@ -271,10 +271,10 @@ namespace dive
         {
             // Cancel is checked before and after EndRead, so after Abort no more data is written
             // and no callback runs; the response stream is closed, which frees the connection.
-            if (Cancel) { if (ar.AsyncState is Stream) (ar.AsyncState as Stream).Close(); return; }
+            Stream responseStream = ar.AsyncState as Stream;
+            if (Cancel) { if (responseStream != null) responseStream.Close(); return; }
             try
             {
-                Stream responseStream = ar.AsyncState as Stream;
                 if (responseStream == null) return;
                 int readBytes = responseStream.EndRead(ar);
                 if (Cancel) { responseStream.Close(); return; }
@@ -313,7 +313,7 @@ namespace dive
             catch (Exception e)
             {
                 ErrorMessage = e.Message;
-                if (ar.AsyncState is Stream) (ar.AsyncState as Stream).Close();
+                if (responseStream != null) responseStream.Close();
                 if (ErrorFunction != null)
                 {
                     ErrorFunction();
