@@ -390,9 +390,7 @@ namespace dive
 									ac.name = OldUserId;
 								break;
 							case "UtcOffset":
-								int utc = 0;
-								utc = int.Parse(xmlr.ReadString());
-								ac.utc_offset = utc;
+								ac.utc_offset = int.Parse(xmlr.ReadString());
 								break;
 
 							case "Passwd":
@@ -444,15 +442,13 @@ namespace dive
 								UseMobileGoogleMaps = bool.Parse(xmlr.ReadString());
 								break;
 							case "MenuItem":
-								string menuItem = xmlr.ReadString();
-								MenuItems.Add(menuItem);
+								MenuItems.Add(xmlr.ReadString());
 								break;
 							case "SearchLang":
 								SearchLang = xmlr.ReadString();
 								break;
 							case "TweetFiltering":
-								string tf = xmlr.ReadString();
-								TweetFiltering = bool.Parse(tf);
+								TweetFiltering = bool.Parse(xmlr.ReadString());
 								break;
 							case "FilterString":
 								string f = xmlr.ReadString();

@@ -41,7 +41,7 @@ namespace dive
         private TextBox txUserName;
         private MenuItem miOk;
         private CheckBox ckOauth;
-        private Label txOauthResult;
+        private Label lbOauthResult;
         private Button btOauth;
         private CheckBox ckDefaultUser;
         private TextBox txPostSig;
@@ -85,7 +85,7 @@ namespace dive
             this.txPostSig = new TextBox();
             this.ckPostSig = new CheckBox();
             this.ckOauth = new CheckBox();
-            this.txOauthResult = new Label();
+            this.lbOauthResult = new Label();
             this.txPassword = new TextBox();
             this.lbPassword = new Label();
             this.lbUser = new Label();
@@ -120,7 +120,7 @@ namespace dive
             this.plMain.Controls.Add(this.txPostSig);
             this.plMain.Controls.Add(this.ckPostSig);
             this.plMain.Controls.Add(this.ckOauth);
-            this.plMain.Controls.Add(this.txOauthResult);
+            this.plMain.Controls.Add(this.lbOauthResult);
             this.plMain.Controls.Add(this.txPassword);
             this.plMain.Controls.Add(this.lbPassword);
             this.plMain.Controls.Add(this.lbUser);
@@ -173,13 +173,13 @@ namespace dive
             this.ckOauth.Text = "OAuth認証";
             this.ckOauth.CheckStateChanged += new System.EventHandler(this.ckOauth_CheckStateChanged);
             // 
-            // txOauthResult
+            // lbOauthResult
             // 
-            this.txOauthResult.Anchor = ((AnchorStyles)(((AnchorStyles.Top | AnchorStyles.Left)
+            this.lbOauthResult.Anchor = ((AnchorStyles)(((AnchorStyles.Top | AnchorStyles.Left)
                         | AnchorStyles.Right)));
-            this.txOauthResult.Location = new Point(16, 186);
-            this.txOauthResult.Name = "txOauthResult";
-            this.txOauthResult.Size = new Size(448, 62);
+            this.lbOauthResult.Location = new Point(16, 186);
+            this.lbOauthResult.Name = "lbOauthResult";
+            this.lbOauthResult.Size = new Size(448, 62);
             // 
             // txPassword
             // 
@@ -462,7 +462,7 @@ namespace dive
                 MessageBox.Show(Language.GetString("AccountManagement", "INPUT_PASSWORD"), "Frother");
                 return;
             }
-            txOauthResult.Text = Language.GetString("AccountManagement", "AUTHENTICATING");
+            lbOauthResult.Text = Language.GetString("AccountManagement", "AUTHENTICATING");
             Cursor.Current = Cursors.WaitCursor;
             // Unchecking first clears any earlier tokens, so a failed attempt leaves the account
             // unauthorized.
@@ -470,7 +470,7 @@ namespace dive
             string res = Twitter.GetAccessToken(username, password);
             if (res == "OK")
             {
-                txOauthResult.Text = res;
+                lbOauthResult.Text = res;
                 this._checkthrough = true;
                 ckOauth.Checked = true;
                 this._checkthrough = false;
@@ -523,7 +523,7 @@ namespace dive
             }
             else
             {
-                txOauthResult.Text = Twitter.ErrorMessage;
+                lbOauthResult.Text = Twitter.ErrorMessage;
                 MessageBox.Show(Language.GetString("AccountManagement", "AUTH_ERROR"), "Frother");
             }
 
@@ -563,9 +563,8 @@ namespace dive
                     this.plMain.Height = this.Height;
                 }
             }
-            catch (ObjectDisposedException ex)
+            catch (ObjectDisposedException)
             {
-                string s = ex.Message;
             }
         }
         #endregion

@@ -128,7 +128,7 @@ namespace dive
             mnCancel.Text = Language.GetString("Word", "CANCEL");
             _cancel = false;
 
-            // The screen edits a copy, so the live theme stays unchanged until OK. ConfSet_Closed
+            // The screen edits a copy, so the live theme stays unchanged until OK. FormConf_Closed
             // copies it back.
             this._theme = (FrotherTheme)Conf.CurrentTheme.Clone();
 
@@ -282,9 +282,8 @@ namespace dive
             files.Reverse();
             foreach (string f in files)
             {
-                // Skips 13 characters, the length of "FrotherTheme_". "FrotherTheme_Night.xml"
-                // gives "Night".
-                string name = Path.GetFileNameWithoutExtension(f).Substring("FrotherThem_".Length + 1);
+                // "FrotherTheme_Night.xml" gives "Night".
+                string name = Path.GetFileNameWithoutExtension(f).Substring("FrotherTheme_".Length);
                 // "Customize" is already item 1, so a saved file of that name isn't listed twice.
                 if (name != "Customize")
                 {
@@ -953,7 +952,7 @@ namespace dive
             this.btColor.Name = "btColor";
             this.btColor.Size = new System.Drawing.Size(144, 64);
             this.btColor.TabIndex = 25;
-            this.btColor.Click += new System.EventHandler(this.btFontColor_Click);
+            this.btColor.Click += new System.EventHandler(this.btColor_Click);
             // 
             // lbIconSize
             // 
@@ -1331,7 +1330,7 @@ namespace dive
             this.Menu = this.mainMenu1;
             this.Name = "FormConf";
             this.Text = "Frother";
-            this.Closed += new System.EventHandler(this.ConfSet_Closed);
+            this.Closed += new System.EventHandler(this.FormConf_Closed);
             this.Closing += new System.ComponentModel.CancelEventHandler(this.FormConf_Closing);
             this.tbConf.ResumeLayout(false);
             this.tpCtrl.ResumeLayout(false);
@@ -1352,7 +1351,7 @@ namespace dive
         public bool Cancel
         {
             // This is true only after the Cancel menu. After OK, the settings have been saved in
-            // ConfSet_Closed.
+            // FormConf_Closed.
             get { return this._cancel; }
         }
 
@@ -1362,7 +1361,7 @@ namespace dive
         private void mnCancel_Click(object sender, EventArgs e)
         {
             this._cancel = true;
-            // _cancel is set before Close so ConfSet_Closed skips saving.
+            // _cancel is set before Close so FormConf_Closed skips saving.
             this.Close();
         }
 
@@ -1371,7 +1370,7 @@ namespace dive
         /// </summary>
         private void mnOK_Click(object sender, EventArgs e)
         {
-            // Validation runs in FormConf_Closing and saving in ConfSet_Closed, both raised by
+            // Validation runs in FormConf_Closing and saving in FormConf_Closed, both raised by
             // Close. A Cancel that the checks refused earlier no longer holds.
             this._cancel = false;
             this.Close();
@@ -1426,7 +1425,7 @@ namespace dive
         /// <summary>
         /// 閉じたイベント
         /// </summary>
-        private void ConfSet_Closed(object sender, EventArgs e)
+        private void FormConf_Closed(object sender, EventArgs e)
         {
             // Turns the soft input panel off so it doesn't stay up after the screen closes.
             if (this.ipOnOff.Enabled == true)
@@ -1553,10 +1552,8 @@ namespace dive
                     this.tbConf.Height = this.Height;
                 }
             }
-            catch (ObjectDisposedException ode)
+            catch (ObjectDisposedException)
             {
-                string omsg = ode.Message;
-
             }
         }
 
@@ -1688,7 +1685,7 @@ namespace dive
             this.SetMenuList();
         }
 
-        private void btFontColor_Click(object sender, EventArgs e)
+        private void btColor_Click(object sender, EventArgs e)
         {
             using (FormColorDialog cdlg = new FormColorDialog())
             {
@@ -1924,8 +1921,7 @@ namespace dive
         }
 
         /// <summary>
-        /// A prefix match where the first hit wins. For the listed sizes 7 to 16, the match is
-        /// exact.
+        /// A prefix match where the first hit wins.
         /// </summary>
         private void SetFontName(string name)
         {
@@ -1939,6 +1935,9 @@ namespace dive
             }
         }
 
+        /// <summary>
+        /// A prefix match as in SetFontName. For the listed sizes 7 to 16, the match is exact.
+        /// </summary>
         private void SetFontSize(string size)
         {
             for (int index = 0; index < this.cbFontSize.Items.Count; index++)
@@ -2055,7 +2054,7 @@ namespace dive
             }
 
             // The new entry is joined with the existing filters and compiled the same way
-            // ConfSet_Closed builds FilterRegex. A pattern such as "a(b" throws and is refused.
+            // FormConf_Closed builds FilterRegex. A pattern such as "a(b" throws and is refused.
             // The text stays in the box for correction.
             try
             {
@@ -2070,9 +2069,8 @@ namespace dive
                 System.Text.RegularExpressions.Regex test = new System.Text.RegularExpressions.Regex(f);
                 System.Text.RegularExpressions.Match m = test.Match("test");
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string excmsg = ex.Message;
                 MessageBox.Show(Language.GetString("Setting", "INVALID_FILTER_STRING"), "Frother");
                 this.txAddText.Focus();
                 return;

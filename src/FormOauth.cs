@@ -161,8 +161,7 @@ namespace dive
 
 
             // ブラウザでの認証が必要なのでスレッドで実行する
-            Thread thr;
-            thr = new Thread(new ThreadStart(delegate()
+            Thread thr = new Thread(new ThreadStart(delegate()
             {
 //			    リクエストトークンの取得 1
 //			    引数に指定できるのは、POST、PUT、GET、DELETEがあります。
@@ -290,10 +289,8 @@ namespace dive
 
             Cursor.Current = Cursors.WaitCursor;
 
-            Dictionary<string, string> dic = new Dictionary<string, string>();
-
             //取得したPinCodeから AccessTokenを取得
-            dic = new Dictionary<string, string>();
+            Dictionary<string, string> dic = new Dictionary<string, string>();
             // The PIN is sent as oauth_verifier, signed with the request token saved in GetToken.
             dic.Add("oauth_verifier", txPinCode.Text);
             OAuthHelper helper = new OAuthHelper("GET", access_url, dic);
@@ -360,11 +357,10 @@ namespace dive
                     plMain.Height = this.Height;
                 }
             }
-            catch (ObjectDisposedException ode)
+            catch (ObjectDisposedException)
             {
                 // The panel can change while the form is being disposed; that exception is
                 // ignored.
-                ode.GetType();
             }
         }
 

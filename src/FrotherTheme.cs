@@ -59,8 +59,7 @@ namespace dive
 		
 		public object Clone()
 		{
-			object newClone = this.MemberwiseClone();
-			return newClone;
+			return this.MemberwiseClone();
 		}
 		
 		public void SaveTheme()
@@ -78,9 +77,7 @@ namespace dive
 			}
 			// The name goes into the file name unchanged, e.g. Night gives FrotherTheme_Night.xml.
 			string strFileName = System.IO.Path.Combine(folder, string.Format("FrotherTheme_{0}.xml", this.Name));
-			XmlTextWriter xtw;
-			
-			xtw = new XmlTextWriter(strFileName, new UTF8Encoding()); 
+			XmlTextWriter xtw = new XmlTextWriter(strFileName, new UTF8Encoding()); 
 			xtw.Formatting = System.Xml.Formatting.Indented; 
 			xtw.Indentation = 4; 
 			
