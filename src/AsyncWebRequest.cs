@@ -32,7 +32,7 @@ namespace dive
 
         public Callback ResponseFunction { get; set; }
         public Callback ReadingFunction { get; set; }
-        public Callback CompliteFunction { get; set; }
+        public Callback CompleteFunction { get; set; }
         public Callback ErrorFunction { get; set;}
         public int ErrorNumber { get; private set; }
         public string ErrorMessage { get; private set; }
@@ -291,11 +291,11 @@ namespace dive
                     responseStream.Close();
                     // Rewound so that consumers read the body from its start.
                     DataStream.Seek(0, SeekOrigin.Begin);
-                    if (CompliteFunction!= null)
+                    if (CompleteFunction!= null)
                     {
-                        CompliteFunction();
+                        CompleteFunction();
                     }
-                    // This is set only after CompliteFunction returns, so IsCompleted is still
+                    // This is set only after CompleteFunction returns, so IsCompleted is still
                     // false inside that callback.
                     IsCompleted = true;
                 }
@@ -333,7 +333,7 @@ namespace dive
         {
             ResponseFunction = null;
             ReadingFunction = null;
-            CompliteFunction = null;
+            CompleteFunction = null;
             ErrorFunction = null;
             Cancel = true;
             IsCompleted = true;
@@ -368,18 +368,18 @@ namespace dive
             wr.Timeout = 10;
             try
             {
-                using (WebResponse crwr = wr.GetResponse())
+                using (WebResponse response = wr.GetResponse())
                 {
-                    using (Stream strm_crwr = crwr.GetResponseStream())
+                    using (Stream responseStream = response.GetResponseStream())
                     {
-                        using (StreamReader reader = new StreamReader(strm_crwr, Encoding.UTF8))
+                        using (StreamReader reader = new StreamReader(responseStream, Encoding.UTF8))
                         {
                             reader.ReadToEnd();
                             reader.Close();
                         }
-                        strm_crwr.Close();
+                        responseStream.Close();
                     }
-                    crwr.Close();
+                    response.Close();
                 }
             }
             catch (WebException)

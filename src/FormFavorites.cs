@@ -131,7 +131,7 @@ namespace dive
                     }
                 }
             );
-            _async.CompliteFunction = (
+            _async.CompleteFunction = (
                 delegate()
                 {
                     if (more != null)

@@ -810,7 +810,7 @@ namespace dive
                     _async = Twitter.make_async_home_timeline(since_id - 1L, max_id, count);
                 }
                 _async.CallReadingFunctionCount = 10;
-                _async.CompliteFunction = delegate()
+                _async.CompleteFunction = delegate()
                 {
                     ListBoxExRowMore more = rowMore;
                     if (more != null)
@@ -1163,7 +1163,7 @@ namespace dive
 
                 }
 				this._async.CallReadingFunctionCount = 10;
-				this._async.CompliteFunction = delegate()
+				this._async.CompleteFunction = delegate()
 				{
 					ListBoxExRowMore more = rowMore;
                     if (more != null)
@@ -1435,7 +1435,7 @@ namespace dive
 					}
 				}
 				this._async.CallReadingFunctionCount = 5;
-				this._async.CompliteFunction = delegate ()
+				this._async.CompleteFunction = delegate ()
 				{
 					ListBoxExRowMore more = rowMore;
 					if (more != null)
@@ -1581,7 +1581,7 @@ namespace dive
                 // already shown above it.
                 listbox.Items.Add(rowMore);
                 listbox.Invalidate();
-                this._async.CompliteFunction = delegate()
+                this._async.CompleteFunction = delegate()
                 {
                     ListBoxExRowMore more = rowMore;
                     if (more != null)

@@ -153,7 +153,7 @@ namespace dive {
                     listbox.Items.Add(more_row);
                     listbox.Invalidate();
 
-                    async.CompliteFunction = delegate() {
+                    async.CompleteFunction = delegate() {
                         FormInvokeControl invoke_more = null;
 
                         if(more_row != null) {
@@ -339,7 +339,7 @@ namespace dive {
             }
             async.CallReadingFunctionCount = 3;
 
-            async.CompliteFunction = delegate() {
+            async.CompleteFunction = delegate() {
                 FormInvokeControl invoke_more = null;
 
                 if(more_row != null) {

@@ -244,7 +244,7 @@ namespace dive
                 return;
             });
 
-            async.CompliteFunction = new AsyncWebRequest.Callback(delegate()
+            async.CompleteFunction = new AsyncWebRequest.Callback(delegate()
             {
                 JsonObject jsonObj = Json.Json.Parse(responseData)[0];
 

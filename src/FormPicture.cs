@@ -456,7 +456,7 @@ namespace dive
                                 catch (Exception ex) { _message = ex.Message; }
                             }));
                         };
-                        _asyncDownload.CompliteFunction = () =>
+                        _asyncDownload.CompleteFunction = () =>
                         {
                             // Stream以降をPictureBoxに流し込む
                             this.Invoke(new FormInvokeControl(() =>
@@ -535,7 +535,7 @@ namespace dive
                                 catch (Exception ex) { _message = ex.Message; }
                             }));
                         };
-                        _asyncDownload.CompliteFunction = () =>
+                        _asyncDownload.CompleteFunction = () =>
                         {
                             // Stream以降をPictureBoxに流し込む
                             this.Invoke(new FormInvokeControl(() =>

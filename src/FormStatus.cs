@@ -700,7 +700,7 @@ namespace dive
 				if ( MessageBox.Show( Language.GetString( "MessageBox", "Q_REMOVE_FROM_FAVORITES" ), "Frother", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1 ) == DialogResult.Yes )
 				{
 					Cursor.Current = Cursors.WaitCursor;
-					Twitter.favorites_destory( _status.Id );
+					Twitter.favorites_destroy( _status.Id );
 					mnFavorite.Checked = false;
 				}
 			}

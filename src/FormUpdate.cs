@@ -880,10 +880,10 @@ namespace dive
                     }
                     foreach (string tempUrl in urlList)
                     {
-                        string sortenUrl = shortenUrl.GetSortenUrl(tempUrl);
-                        if (!string.IsNullOrEmpty(sortenUrl))
+                        string shortUrl = shortenUrl.GetShortenUrl(tempUrl);
+                        if (!string.IsNullOrEmpty(shortUrl))
                         {
-                            txSend.Text = txSend.Text.Replace(tempUrl, sortenUrl);
+                            txSend.Text = txSend.Text.Replace(tempUrl, shortUrl);
                             success = true;
                         }
                     }

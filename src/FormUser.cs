@@ -143,7 +143,7 @@ namespace dive
 
         private void miUnblock_Click(object sender, EventArgs e)
         {
-            Done(_user != null && Twitter.blocks_destory(_user.Id.ToString()));
+            Done(_user != null && Twitter.blocks_destroy(_user.Id.ToString()));
         }
 
         private void Done(bool success)

@@ -251,7 +251,7 @@ namespace dive
                     this.Invoke(control);
                 }
             };
-            async.CompliteFunction = delegate()
+            async.CompleteFunction = delegate()
             {
                 FormInvokeControl control = null;
                 // Only the first parsed JSON value is used. JsonParseUsers adds the users to

@@ -189,7 +189,7 @@ namespace dive
                     catch (ObjectDisposedException) { }
                 }));
             });
-            async.CompliteFunction = new AsyncWebRequest.Callback(delegate()
+            async.CompleteFunction = new AsyncWebRequest.Callback(delegate()
             {
                 responseData.Seek(0, SeekOrigin.Begin);
                 List<long> tl = Twitter.JsonParseStatuses(Json.Json.Parse(responseData)[0], _statuses, _users);

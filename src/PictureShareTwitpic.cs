@@ -129,24 +129,24 @@ namespace dive
 			ms.Write(end_boundary_bytes, 0, end_boundary_bytes.Length);
 			ms.Flush();
 			//出力
-			byte[] domainData = ms.ToArray();
+			byte[] postData = ms.ToArray();
 			// The body is built fully in memory first so that its exact length is known before the
 			// request stream is opened.
-			http.ContentLength = domainData.Length;
+			http.ContentLength = postData.Length;
 
 			try
 			{
 				using (Stream stream = http.GetRequestStream())
 				{
-					stream.Write(domainData, 0, domainData.Length);
+					stream.Write(postData, 0, postData.Length);
 					stream.Close();
 					using (HttpWebResponse response = (HttpWebResponse)http.GetResponse())
 					{
 						using (StreamReader sr = new StreamReader(response.GetResponseStream()))
 						{
-							string tmp = sr.ReadToEnd();
+							string xml = sr.ReadToEnd();
 							sr.Close();
-							ret = ReadTwitPicResultXml(tmp);
+							ret = ReadTwitPicResultXml(xml);
 						}
 						response.Close();
 					}

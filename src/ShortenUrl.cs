@@ -15,7 +15,7 @@ namespace dive
     /// </summary>
     internal class ShortenUrl
     {
-        public virtual string GetSortenUrl(string url)
+        public virtual string GetShortenUrl(string url)
         {
             return "";
         }

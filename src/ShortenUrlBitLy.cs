@@ -14,7 +14,7 @@ namespace dive
         /// <summary>
         /// Returns an empty string when the response is empty or no url is found in it.
         /// </summary>
-        public override string GetSortenUrl(string url)
+        public override string GetShortenUrl(string url)
         {
             string result = "";
 

@@ -21,7 +21,7 @@ namespace dive
         /// Returns the short URL, or an empty string when the request gives no response or the
         /// response has no "url" field.
         /// </summary>
-        public override string GetSortenUrl(string url)
+        public override string GetShortenUrl(string url)
         {
             string result = "";
 

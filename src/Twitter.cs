@@ -109,10 +109,10 @@ namespace dive
             }
 
             string confirmed = "";
-            string[] kouras = res.Split(new char[] { '&' });
-            foreach (string koura in kouras)
+            string[] pairs = res.Split(new char[] { '&' });
+            foreach (string pair in pairs)
             {
-                string[] kv = koura.Split(new char[] { '=' });
+                string[] kv = pair.Split(new char[] { '=' });
                 switch (kv[0])
                 {
                     case "oauth_token":
@@ -152,10 +152,10 @@ namespace dive
             {
                 return "";
             }
-            string oauth_token2 = m.Groups["value"].Value;
+            string authenticity_token = m.Groups["value"].Value;
 
             param = new Dictionary<string, string>();
-            param.Add("authenticity_token", oauth_token2);
+            param.Add("authenticity_token", authenticity_token);
             param.Add("oauth_token", oauth_token);
             param.Add("session[username_or_email]", userid);
             param.Add("session[password]", passwd);
@@ -196,10 +196,10 @@ namespace dive
             }
 
             string screen_name = "";
-            kouras = res.Split(new char[] { '&' });
-            foreach (string koura in kouras)
+            pairs = res.Split(new char[] { '&' });
+            foreach (string pair in pairs)
             {
-                string[] kv = koura.Split(new char[] { '=' });
+                string[] kv = pair.Split(new char[] { '=' });
                 switch (kv[0])
                 {
                     case "oauth_token":
@@ -260,10 +260,10 @@ namespace dive
             // Same reply handling as GetAccessToken: the access token fields are written as they
             // are found, and success requires a screen_name.
             string screen_name = "";
-            string[] kouras = res.Split(new char[] { '&' });
-            foreach (string koura in kouras)
+            string[] pairs = res.Split(new char[] { '&' });
+            foreach (string pair in pairs)
             {
-                string[] kv = koura.Split(new char[] { '=' });
+                string[] kv = pair.Split(new char[] { '=' });
                 switch (kv[0])
                 {
                     case "oauth_token":
@@ -371,7 +371,6 @@ namespace dive
             int retryCount = 0;
 
             _error_message = "";
-            string errmsg = "";
 
             // Only GET, POST and DELETE are accepted. Any other method returns null with a message
             // and sends nothing.
@@ -500,12 +499,12 @@ namespace dive
                         {
                             if (ee.Response != null)
                             {
-                                _error_message += errmsg + ee.Response.Headers["Status"] + "\n";
+                                _error_message += ee.Response.Headers["Status"] + "\n";
                                 ee.Response.Close();
                             }
                             else
                             {
-                                _error_message += errmsg + ee.Message + "\n";
+                                _error_message += ee.Message + "\n";
                             }
                             return null;
                         }
@@ -515,7 +514,7 @@ namespace dive
                         }
                         catch (Exception ee)
                         {
-                            _error_message += errmsg + ee.Message + "\n";
+                            _error_message += ee.Message + "\n";
                             return null;
                         }
                     }
@@ -533,8 +532,7 @@ namespace dive
                         // A response without a "Status" header is retried after a 3-second pause
                         // while retries remain. On the last allowed attempt it is read as it is.
                         // With ConnectionRetryNum = 2 there are at most 3 attempts.
-                        string temp = response.Headers["Status"];
-                        if (temp == null)
+                        if (response.Headers["Status"] == null)
                         {
                             retryCount++;
                             if (retryCount <= Conf.ConnectionRetryNum)
@@ -583,7 +581,7 @@ namespace dive
                                     rd -= bytesRead;
                                 }
                                 ms.Seek(0, SeekOrigin.Begin);
-                                using (StreamReader sr = new StreamReader((Stream)ms, Encoding.UTF8))
+                                using (StreamReader sr = new StreamReader(ms, Encoding.UTF8))
                                 {
                                     responseText = sr.ReadToEnd();
                                     sr.Close();
@@ -683,7 +681,7 @@ namespace dive
         /// <summary>
         /// Basic image for tweet drawing
         /// </summary>
-        public static Bitmap WorkBitmapx { get => _work; }
+        public static Bitmap WorkBitmap { get => _work; }
 
         public static string ErrorMessage { get => _error_message; set => _error_message = value; }
 
@@ -1179,7 +1177,7 @@ namespace dive
             TwitterAPI(method, target, param, account);
         }
 
-        public static void direct_messages_destory(long statusid)
+        public static void direct_messages_destroy(long statusid)
         {
             string method = "POST";
             string target = string.Format("https://api.twitter.com/1/direct_messages/destroy/{0}.json", statusid);
@@ -1278,7 +1276,7 @@ namespace dive
             TwitterAPI(method, target, new Dictionary<string, string>(), true);
         }
 
-        public static void favorites_destory(long statusid)
+        public static void favorites_destroy(long statusid)
         {
             string method = "POST";
             string target = string.Format("https://api.twitter.com/1/favorites/destroy/{0}.json", statusid);
@@ -1300,7 +1298,7 @@ namespace dive
             return true;
         }
 
-        public static bool blocks_destory(string id)
+        public static bool blocks_destroy(string id)
         {
             string method = "POST";
             string target = string.Format("https://api.twitter.com/1/blocks/destroy/{0}.json", id);
@@ -1332,7 +1330,7 @@ namespace dive
             return new AsyncWebRequest(oauth.Method, oauth.Url, oauth.PostParameters);
         }
 
-        public static void blocks_bloking_ids()
+        public static void blocks_blocking_ids()
         {
         }
 
@@ -1375,7 +1373,7 @@ namespace dive
         {
         }
 
-        public static void list_destory()
+        public static void list_destroy()
         {
         }
 
@@ -1649,9 +1647,8 @@ namespace dive
                             response.Close();
                         }
                     }
-                    catch (ObjectDisposedException ee)
+                    catch (ObjectDisposedException)
                     {
-                        string aaa = ee.Message;
                     }
                     catch (WebException ee)
                     {
@@ -1816,18 +1813,18 @@ namespace dive
                     {
                         previous_cursor = (string)json["previous_cursor_str"];
                     }
-                    JsonObject json2;
+                    JsonObject usersJson;
                     // Accepts either a cursored object holding a "users" array or a bare array of
                     // users.
                     if (json.IsDefined("users"))
                     {
-                        json2 = json["users"];
+                        usersJson = json["users"];
                     }
                     else
                     {
-                        json2 = json;
+                        usersJson = json;
                     }
-                    foreach (JsonObject uJson in json2.Values)
+                    foreach (JsonObject uJson in usersJson.Values)
                     {
                         try
                         {
@@ -2042,7 +2039,7 @@ namespace dive
                 string published = (string)json["created_at"];
                 DateTime date = DateTime.ParseExact(published, format, DateTimeFormatInfo.InvariantInfo, DateTimeStyles.None);
                 status.CreateAt = date.ToUniversalTime();
-                status.Id = (long)long.Parse((string)json["id_str"]);
+                status.Id = long.Parse((string)json["id_str"]);
                 // A retweet wrapper without its own user is dropped: the caller gets null and
                 // neither stores nor returns it.
                 if (json.IsDefined("retweeted_status") && !json.IsDefined("user"))
@@ -2379,7 +2376,7 @@ namespace dive
             // rounded hours below a day, and rounded days after that.
             double deltaT = (DateTime.UtcNow - dt).TotalSeconds;
 
-            int nmin = 0;
+            int number = 0;
             if (deltaT <= 10)
             {
                 description = Language.GetString("Time", "10SEC_AGO");
@@ -2401,39 +2398,39 @@ namespace dive
                 // Math.Round sends halves to the even number: 90 s is 1.5 and gives 2 minutes,
                 // while 150 s is 2.5 and also gives 2. From 46 to 89 s the result is at most 1 and
                 // reads as "L1MIN_AGO".
-                nmin = (int)Math.Round(deltaT / 60, 0);
-                if (nmin <= 1)
+                number = (int)Math.Round(deltaT / 60, 0);
+                if (number <= 1)
                 {
                     description = Language.GetString("Time", "L1MIN_AGO");
                 }
                 else
                 {
-                    description = string.Format(Language.GetString("Time", "NMIN_AGO"), nmin);
+                    description = string.Format(Language.GetString("Time", "NMIN_AGO"), number);
                 }
             }
             else if (deltaT < 24 * 60 * 60)
             {
                 // 3600 s gives 1 and "1HOUR_AGO". 5400 s is 1.5 and gives 2 hours.
-                nmin = (int)Math.Round(deltaT / (60 * 60), 0);
-                if (nmin <= 1)
+                number = (int)Math.Round(deltaT / (60 * 60), 0);
+                if (number <= 1)
                 {
                     description = Language.GetString("Time", "1HOUR_AGO");
                 }
                 else
                 {
-                    description = string.Format(Language.GetString("Time", "NHOUR_AGO"), nmin);
+                    description = string.Format(Language.GetString("Time", "NHOUR_AGO"), number);
                 }
             }
             else
             {
-                nmin = (int)Math.Round(deltaT / (24 * 60 * 60));
-                if (nmin <= 1)
+                number = (int)Math.Round(deltaT / (24 * 60 * 60));
+                if (number <= 1)
                 {
                     description = Language.GetString("Time", "1DAY_AGO");
                 }
                 else
                 {
-                    description = string.Format(Language.GetString("Time", "NDAY_AGO"), nmin);
+                    description = string.Format(Language.GetString("Time", "NDAY_AGO"), number);
                 }
             }
             return description;

@@ -63,14 +63,11 @@ namespace dive {
 				string imageFile = Path.Combine(Conf.DataFolder, this.Id + ".png");
 				if (File.Exists(imageFile)) {
 					try {
-						Image img;
 						// GDI+ needs the stream of a bitmap read from one for the bitmap's life, so
 						// a copy is kept and the file is closed, also when it doesn't decode.
 						using (Stream strm = File.OpenRead(imageFile))
 						using (Bitmap loaded = new Bitmap(strm))
-							img = new Bitmap(loaded);
-
-						ScreenImage = (Bitmap)img;
+							ScreenImage = new Bitmap(loaded);
 						ImageTimestamp = System.IO.File.GetLastWriteTime(imageFile);
 					} catch {
 					}
@@ -80,7 +77,7 @@ namespace dive {
 
 		public void SaveIconImage()
 		{
-			string imageFile = Path.Combine(Conf.DataFolder, string.Format("{0}.png", (Id)));
+			string imageFile = Path.Combine(Conf.DataFolder, string.Format("{0}.png", Id));
 			ScreenImage.Save(imageFile, ImageFormat.Png);
 		}
 	}

@@ -473,7 +473,7 @@ namespace dive
                     }
                     return;
                 });
-            this.async.CompliteFunction = new AsyncWebRequest.Callback(()
+            this.async.CompleteFunction = new AsyncWebRequest.Callback(()
                 =>
                 {
                     // Cleared first so the next GetResult call does not see this finished request

@@ -113,7 +113,7 @@ namespace Frother.Tests
 
             Twitter.direct_messages_new("Gone soon", "bob", _standIn.Account);
             long message = Statuses(Twitter.make_async_direct_messages_sent(0, 20)).Max();
-            Twitter.direct_messages_destory(message);
+            Twitter.direct_messages_destroy(message);
             Assert.DoesNotContain(message, Statuses(Twitter.make_async_direct_messages_sent(0, 20)));
         }
     }

@@ -68,7 +68,7 @@ namespace Frother.Tests
             string longUrl = "http://tea.example.com/green?kind=sencha&cup=2";
             foreach (ShortenUrl service in new ShortenUrl[] { new ShortenUrlBitLy(), new ShortenUrlGooGl() })
             {
-                string shortUrl = service.GetSortenUrl(longUrl);
+                string shortUrl = service.GetShortenUrl(longUrl);
                 Assert.Matches("^http://(bit.ly|goo.gl)/\\w+$", shortUrl);
                 Ui.Run(() =>
                 {
@@ -82,7 +82,7 @@ namespace Frother.Tests
                     }
                 });
             }
-            Assert.Equal("", new ShortenUrl().GetSortenUrl(longUrl));
+            Assert.Equal("", new ShortenUrl().GetShortenUrl(longUrl));
         }
     }
 }

@@ -123,7 +123,7 @@ namespace Frother.Tests
             string result = null;
             ManualResetEvent done = new ManualResetEvent(false);
             request.DataStream = data;
-            request.CompliteFunction = delegate { result = new StreamReader(data).ReadToEnd(); done.Set(); };
+            request.CompleteFunction = delegate { result = new StreamReader(data).ReadToEnd(); done.Set(); };
             request.ErrorFunction = delegate { result = "ERROR " + request.ErrorMessage; done.Set(); };
             request.BeginDownload();
             Assert.True(done.WaitOne(30000), "request timed out");
