@@ -56,8 +56,8 @@ namespace dive
             this.Menu = this.mainMenu1;
             this.Name = "FormFavorites";
             this.Text = "Frother";
-            this.Load += new System.EventHandler(this.FormUserList_Load);
-            this.Closing += new System.ComponentModel.CancelEventHandler(this.FormUserList_Closing);
+            this.Load += new System.EventHandler(this.FormFavorites_Load);
+            this.Closing += new System.ComponentModel.CancelEventHandler(this.FormFavorites_Closing);
             this.ResumeLayout(false);
         }
     }

@@ -36,14 +36,14 @@ namespace dive
             this.lsMain.ScrollBarColor = Conf.CurrentTheme.ScrollBarColor;
         }
 
-        private void FormUserList_Load(object sender, EventArgs e)
+        private void FormFavorites_Load(object sender, EventArgs e)
         {
         }
 
         /// <summary>
         /// Stops the pending request and icon downloads so their callbacks stop touching this form.
         /// </summary>
-        private void FormUserList_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        private void FormFavorites_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             if (_async != null)
                 _async.Abort();
@@ -68,7 +68,6 @@ namespace dive
             List<long> ids;
             long status_id = 0;
 
-            count = 0;
             ListBoxExRowMore more = null;
             if (idx != -1)
             {

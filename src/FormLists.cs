@@ -231,7 +231,7 @@ namespace dive {
                     break;
             }
 
-            // Request body bytes collect here. The reading and completion callbacks measure and
+            // Response body bytes collect here. The reading and completion callbacks measure and
             // parse this stream.
             async.DataStream = responseData;
 
@@ -390,7 +390,7 @@ namespace dive {
                         more_row.Cursor = Twitter.previous_cursor;
                         // Clicking calls GetListed, which finds this row through the selected
                         // index and reads its Cursor.
-                        more_row.Click += delegate(object e, EventArgs g) {
+                        more_row.Click += delegate(object sender, EventArgs e) {
                             GetListed();
                         };
                         // The previous-page row goes at the top and the next-page row at the
@@ -403,7 +403,7 @@ namespace dive {
                             Id = "MORE"
                         };
                         more_row.Cursor = Twitter.next_cursor;
-                        more_row.Click += delegate(object e, EventArgs g) {
+                        more_row.Click += delegate(object sender, EventArgs e) {
                             GetListed();
                         };
                         listbox.Items.Add(more_row);

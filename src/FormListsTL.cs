@@ -210,7 +210,6 @@ namespace dive
 
             if (max_id == 0 && since_id > 0)
             {
-                count = 20; 
                 itemToTail = false;
             }
             MemoryStream responseData = new MemoryStream();
@@ -233,7 +232,7 @@ namespace dive
                     {
                         try
                         {
-                            more.ProgressMax = (int)async.ContentLength;
+                            more.ProgressMax = async.ContentLength;
                             more.ProgressValue = (int)responseData.Length;
                         }
                         catch (System.ObjectDisposedException) { }
@@ -259,8 +258,7 @@ namespace dive
                     return;
                 }
 
-                FormInvokeControl formInvoke = null;
-                formInvoke = new FormInvokeControl(delegate()
+                FormInvokeControl formInvoke = new FormInvokeControl(delegate()
                 {
                     lsMain.ScreenUpdating = false;
                     // The head and tail marker rows must be removed before inserting. Otherwise
@@ -303,15 +301,13 @@ namespace dive
                 });
                 this.Invoke(formInvoke);
 
-                Dictionary<long, dive.TwitterUser> users = _users;
-                FrotherUI.FormUpdateCallback formCallback = null;
-                formCallback = new FrotherUI.FormUpdateCallback(delegate()
+                FrotherUI.FormUpdateCallback formCallback = new FrotherUI.FormUpdateCallback(delegate()
                 {
                     this.Invoke(new FormInvokeControl(lsMain.Invalidate));
                 });
                 // Icons load after the rows are shown. The callback repaints the list on the UI
                 // thread.
-                FrotherUI.DownloadUsersIconImage(users, SaveIcons, formCallback);
+                FrotherUI.DownloadUsersIconImage(_users, SaveIcons, formCallback);
 
                 return;
             });

@@ -18,7 +18,7 @@ namespace dive
         /// <summary>thread for loading profile image</summary>
         private System.Threading.Thread _threadLoadImage = null;
         /// <summary>Search string</summary>
-        private string _seartchText = null;
+        private string _searchText = null;
         /// <summary>All Images</summary>
         private Dictionary<string, System.Drawing.Image> _images = null;
         /// <summary>Async Web Request</summary>
@@ -256,7 +256,7 @@ namespace dive
             // The image loader walks lsResult.Items by index on its own thread, so it is stopped
             // before the list is cleared or rebuilt.
             AbortLoadSearchImages();
-            this._seartchText = text;
+            this._searchText = text;
 
             //Clear
             this.lsResult.SelectedIndex = -1;
@@ -265,7 +265,7 @@ namespace dive
         }
 
         /// <summary>
-        /// Menu of Add to boodmark click
+        /// Menu of Add to bookmark click
         /// </summary>
         private void mnAddBookmark_Click(object sender, EventArgs e)
         {
@@ -395,7 +395,7 @@ namespace dive
                     since_id = long.Parse((this.lsResult.Items[idxMore] as ListBoxExRowMore).Cursor);
                 }
 
-                this.async = Twitter.make_async_search(this._seartchText, Conf.SearchLang, max_id, since_id);
+                this.async = Twitter.make_async_search(this._searchText, Conf.SearchLang, max_id, since_id);
 
                 //'More' or 'Getting' chage cursor
                 if (idxMore != -1)
@@ -435,7 +435,7 @@ namespace dive
 
                 idxMore = 0;
 
-                this.async = Twitter.make_async_search(this._seartchText, Conf.SearchLang, max_id, since_id);
+                this.async = Twitter.make_async_search(this._searchText, Conf.SearchLang, max_id, since_id);
             }
 
 
@@ -605,7 +605,7 @@ namespace dive
         }
 
         /// <summary>
-        /// Stoped loading Search Images
+        /// Stops loading Search Images
         /// </summary>
         private void AbortLoadSearchImages()
         {
@@ -794,9 +794,8 @@ namespace dive
                     this.plMain.Height = this.Height;
                 }
             }
-            catch (System.ObjectDisposedException ode)
+            catch (System.ObjectDisposedException)
             {
-                string message = ode.Message;
             }
         }
 
