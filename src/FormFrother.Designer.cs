@@ -15,7 +15,7 @@ namespace dive
         private System.Windows.Forms.MenuItem mnReplies;
         private System.Windows.Forms.MenuItem mnInbox;
         private System.Windows.Forms.MenuItem mnFavorites;
-        private System.Windows.Forms.ListBoxEx lsTwitter;
+        private System.Windows.Forms.ListBoxEx lsMentions;
         private System.Windows.Forms.MenuItem menuItem1;
         private System.Windows.Forms.MenuItem mnFollowing;
         private System.Windows.Forms.MenuItem mnFollowers;
@@ -110,7 +110,7 @@ namespace dive
             this.cmMainMenu = new System.Windows.Forms.ContextMenu();
             this.lbTitle = new System.Windows.Forms.LinkLabel();
             this.lsStatuses = new System.Windows.Forms.ListBoxEx();
-            this.lsTwitter = new System.Windows.Forms.ListBoxEx();
+            this.lsMentions = new System.Windows.Forms.ListBoxEx();
             this.btCount = new System.Windows.Forms.ButtonEx();
             this.plTweet = new System.Windows.Forms.Panel();
             this.btTweet = new System.Windows.Forms.Button();
@@ -362,17 +362,17 @@ namespace dive
             this.lsStatuses.Text = "HOME";
             this.lsStatuses.Click += new System.EventHandler(this.list_Click);
             // 
-            // lsTwitter
+            // lsMentions
             // 
-            this.lsTwitter.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
-            this.lsTwitter.ContextMenu = this.cmPopup;
-            this.lsTwitter.InertiaScroll = true;
-            this.lsTwitter.Location = new System.Drawing.Point(0, 0);
-            this.lsTwitter.Name = "lsTwitter";
-            this.lsTwitter.Size = new System.Drawing.Size(480, 473);
-            this.lsTwitter.TabIndex = 2;
-            this.lsTwitter.Text = "MENT";
-            this.lsTwitter.Click += new System.EventHandler(this.list_Click);
+            this.lsMentions.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom) | System.Windows.Forms.AnchorStyles.Left) | System.Windows.Forms.AnchorStyles.Right)));
+            this.lsMentions.ContextMenu = this.cmPopup;
+            this.lsMentions.InertiaScroll = true;
+            this.lsMentions.Location = new System.Drawing.Point(0, 0);
+            this.lsMentions.Name = "lsMentions";
+            this.lsMentions.Size = new System.Drawing.Size(480, 473);
+            this.lsMentions.TabIndex = 2;
+            this.lsMentions.Text = "MENT";
+            this.lsMentions.Click += new System.EventHandler(this.list_Click);
             // 
             // btCount
             // 
@@ -479,7 +479,7 @@ namespace dive
             this.plMain.Controls.Add(this.btCount);
             this.plMain.Controls.Add(this.lsStatuses);
             this.plMain.Controls.Add(this.plTweet);
-            this.plMain.Controls.Add(this.lsTwitter);
+            this.plMain.Controls.Add(this.lsMentions);
             this.plMain.Controls.Add(this.plControl);
             this.plMain.Controls.Add(this.lsUserStream);
             this.plMain.Location = new System.Drawing.Point(0, 0);

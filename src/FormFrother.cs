@@ -64,7 +64,7 @@ namespace dive
         private const string ViewMode_ListTL = "LSTL";
 
         private const int WM_MENUSELECT = 287;
-        private const int WM_CLICK = 245;
+        private const int BM_CLICK = 245;
         /// <summary>
         /// Win32 values: WM_CUT 0x300, WM_COPY 0x301, WM_PASTE 0x302.
         /// </summary>
@@ -122,7 +122,7 @@ namespace dive
             // Only the three designer boxes are registered here. ChangeMode makes boxes for other
             // modes on first use.
             _listbox[ViewMode_HomeTimeline] = lsStatuses;
-            _listbox[ViewMode_Mentions] = lsTwitter;
+            _listbox[ViewMode_Mentions] = lsMentions;
             _listbox[ViewMode_UserStream] = lsUserStream;
 
             SetupScreen();
@@ -318,8 +318,8 @@ namespace dive
 
             mnTwitter.MenuItems.Clear();
             cmMainMenu.MenuItems.Clear();
-            MenuItem temp = null;
-            MenuItem temp2 = null;
+            MenuItem anotherItem = null;
+            MenuItem anotherItem2 = null;
 
             List<string> setmenu = new List<string>
             {
@@ -376,7 +376,7 @@ namespace dive
             itemname.Add("RetweetedByMe", Language.GetString("Word", "RETWEETED_BY_ME"));
             itemeventhandler.Add("RetweetedByMe", new EventHandler(this.mnRetweetedByMe_Click));
             itemname.Add("RetweetesOfMe", Language.GetString("Word", "RETWEETS_OF_ME"));
-            itemeventhandler.Add("RetweetesOfMe", new EventHandler(this.mnRetweetesOfMe_Click));
+            itemeventhandler.Add("RetweetesOfMe", new EventHandler(this.mnRetweetsOfMe_Click));
             itemname.Add("UserStream", Language.GetString("Word", "USER_STREAM"));
             itemeventhandler.Add("UserStream", new EventHandler(this.mnUserStream_Click));
             itemname.Add("Another", Language.GetString("Word", "OTHER"));
@@ -420,7 +420,7 @@ namespace dive
 
                     if (menuItem == "Another")
                     {
-                        temp = item;
+                        anotherItem = item;
                     }
 
                     mnTwitter.MenuItems.Add(item);
@@ -429,7 +429,7 @@ namespace dive
                         cmMainMenu.MenuItems.Add(item2);
                         if (menuItem == "Another")
                         {
-                            temp2 = item2;
+                            anotherItem2 = item2;
                         }
                     }
                     // Each built-in entry placed explicitly is struck from setmenu; whatever
@@ -458,7 +458,7 @@ namespace dive
             }
             // Without an "Another" entry in the configuration, built-in items not listed there are
             // left out of the menu.
-            if (temp != null)
+            if (anotherItem != null)
             {
                 foreach (string str2 in setmenu)
                 {
@@ -486,10 +486,10 @@ namespace dive
                             item2.Click += itemeventhandler[str2];
                         }
                     }
-                    temp.MenuItems.Add(item);
+                    anotherItem.MenuItems.Add(item);
                     if (!Conf.HideHomebar)
                     {
-                        temp2.MenuItems.Add(item2);
+                        anotherItem2.MenuItems.Add(item2);
                     }
                 }
             }
@@ -747,7 +747,7 @@ namespace dive
                             {
                                 if (listbox.Items[ii].ToString().EndsWith("ListBoxExRowStatus"))
                                 {
-                                    Int64 tid = Convert.ToInt64((listbox.Items[ii] as ListBoxExRowStatus).StatusId);
+                                    Int64 tid = (listbox.Items[ii] as ListBoxExRowStatus).StatusId;
                                     // Newest first, the row below is older and becomes since_id.
                                     // With ReverseView the list runs oldest first, so the two
                                     // roles swap.
@@ -775,7 +775,7 @@ namespace dive
 
                                 if (listbox.Items[ii].ToString().EndsWith("ListBoxExRowStatus"))
                                 {
-                                    Int64 tid = Convert.ToInt64((listbox.Items[ii] as ListBoxExRowStatus).StatusId);
+                                    Int64 tid = (listbox.Items[ii] as ListBoxExRowStatus).StatusId;
                                     if (Conf.ReverseView)
                                     {
                                         since_id = tid;
@@ -830,7 +830,7 @@ namespace dive
                     // only afterwards. Clearing it also lets the chained mentions fetch further
                     // down pass the busy check.
                     _async = null;
-                    string errorMessage = "";
+                    string responseText = "";
 
                     if (getnewer)
                     {
@@ -841,11 +841,11 @@ namespace dive
                             // The stream is read to the end for the log file and then rewound so
                             // the parser starts at the first byte. Disposing this reader would
                             // close responseData before it is parsed.
-                            errorMessage = new StreamReader(responseData).ReadToEnd();
+                            responseText = new StreamReader(responseData).ReadToEnd();
                             responseData.Seek(0, SeekOrigin.Begin);
                             using (StreamWriter sw = new StreamWriter(fileName))
                             {
-                                sw.Write(errorMessage);
+                                sw.Write(responseText);
                                 sw.Close();
                             }
                         }
@@ -930,7 +930,7 @@ namespace dive
                         // di stays 0 newest first: each ascending id goes in at the same index and
                         // pushes the previous one down, so the block ends up newest first. With
                         // ReverseView the index moves on by one per row to keep ascending order.
-                        Int64 di = 0;
+                        int di = 0;
                         if (Conf.ReverseView)
                         {
                             di = 1;
@@ -946,7 +946,7 @@ namespace dive
                             addHeight += status.Height;
                             this._max_id_in_hometimeline = Math.Max(this._max_id_in_hometimeline, ids[i]);
                             since_id = Math.Min(since_id, ids[i]);
-                            index = index + (int)di;
+                            index = index + di;
                         }
 
                         if (isStop)
@@ -1054,7 +1054,7 @@ namespace dive
 							{
 								if (listbox.Items[ii].ToString().EndsWith("ListBoxExRowStatus"))
 								{
-									since_id = Convert.ToInt64((listbox.Items[ii] as ListBoxExRowStatus).StatusId);
+									since_id = (listbox.Items[ii] as ListBoxExRowStatus).StatusId;
                                     count = 200;
 									break;
 								}
@@ -1110,12 +1110,12 @@ namespace dive
                             {
                                 if (listbox.Items[ii].ToString().EndsWith("ListBoxExRowStatus"))
                                 {
-                                    max_id = Convert.ToInt64((listbox.Items[ii] as ListBoxExRowStatus).StatusId);
+                                    max_id = (listbox.Items[ii] as ListBoxExRowStatus).StatusId;
                                     break;
                                 }
                                 else if (listbox.Items[ii].ToString().EndsWith("ListBoxExRowSentDM"))
                                 {
-                                    max_id = Convert.ToInt64((listbox.Items[ii] as ListBoxExRowSentDM).StatusId);
+                                    max_id = (listbox.Items[ii] as ListBoxExRowSentDM).StatusId;
                                     break;
                                 }
                             }
@@ -1180,17 +1180,17 @@ namespace dive
                         }));
                     }
                     _async = null;
-					string errorMessage = "";
+					string responseText = "";
 
 					// 最新の返信取得時だけ取得したJSONをファイルに書き出す
 					string fileName = Path.Combine(Conf.DataFolder, string.Format("{0}_mention_{1}.json", Conf.SelectedUser, System.DateTime.Now.ToString("yyyyMMddHHmmss")));
-                    // This has no braces, so only the try belongs to the if. errorMessage holds
+                    // This has no braces, so only the try belongs to the if. responseText holds
                     // JSON only for a newer mentions fetch, and the file below is written only
                     // then, and only if the reply held statuses.
                     if (viewmode == ViewMode_Mentions && selectedIndex == -1)
 						try
 						{
-							errorMessage = new StreamReader(responseData).ReadToEnd();
+							responseText = new StreamReader(responseData).ReadToEnd();
 							responseData.Seek(0, SeekOrigin.Begin);
 						}
 						catch
@@ -1212,13 +1212,13 @@ namespace dive
                     responseData.Close();
 					List<Int64> ids = Twitter.JsonParseStatuses(jso, statuses, users);
 
-					if (!String.IsNullOrEmpty(errorMessage) && ids.Count > 0)	// json文字列があり、レスポンスがあったなら
+					if (!String.IsNullOrEmpty(responseText) && ids.Count > 0)	// json文字列があり、レスポンスがあったなら
 					{
 						try
 						{
 							using (StreamWriter sw = new StreamWriter(fileName))
 							{
-								sw.Write(errorMessage);
+								sw.Write(responseText);
 								sw.Close();
 							}
 						}
@@ -1759,7 +1759,7 @@ namespace dive
 			int textFontSize = Conf.CurrentTheme.TextFontSize;
 			int infoFontSize = Conf.CurrentTheme.InfoFontSize;
 			string infoFontName = Conf.CurrentTheme.InfoFontName;
-			bool rev = Conf.ReverseView;
+			bool reverseView = Conf.ReverseView;
 			fconf.ShowDialog();
 			Boolean canceled = fconf.Cancel;
 			fconf.Dispose();
@@ -1767,22 +1767,22 @@ namespace dive
 			if(!canceled)
 			{
 				Cursor.Current = Cursors.WaitCursor;
-                bool r = false;
+                bool reload = false;
 				if(Conf.CurrentTheme.IconSize != iconSize ||
 					Conf.CurrentTheme.TextFontName != textFontName ||
 					Conf.CurrentTheme.TextFontSize != textFontSize ||
-					Conf.ReverseView != rev)
+					Conf.ReverseView != reverseView)
 				{
-					r = true;
+					reload = true;
 				}
 				if (Conf.CurrentTheme.InfoFontName != infoFontName ||
 					Conf.CurrentTheme.InfoFontSize != infoFontSize)
 				{
-                    Twitter.SetInformationFont(new Font(Conf.CurrentTheme.InfoFontName, (float)Conf.CurrentTheme.InfoFontSize, FontStyle.Bold));
-                    r = true;
+                    Twitter.SetInformationFont(new Font(Conf.CurrentTheme.InfoFontName, Conf.CurrentTheme.InfoFontSize, FontStyle.Bold));
+                    reload = true;
 				}
                 SetupScreen();
-                if (r)
+                if (reload)
 				{
 					this.LoadStatuses();
 					lsStatuses.Invalidate();
@@ -1912,7 +1912,7 @@ namespace dive
 			}
 		}
 
-		private void mnRetweetesOfMe_Click(object sender, EventArgs e)
+		private void mnRetweetsOfMe_Click(object sender, EventArgs e)
 		{
 			this.ChangeMode(ViewMode_RetweetedOfMe);
             if (_listbox[ViewMode_RetweetedOfMe].Items.Count == 0)
@@ -2487,7 +2487,7 @@ namespace dive
             // The menu is rebuilt on every popup from the kind of row selected, and is empty when
             // nothing is selected. "More" rows get larger page sizes only in home and mentions;
             // other views get an empty menu.
-            ListBoxEx listbox = (ListBoxEx)(object)cmPopup.SourceControl;
+            ListBoxEx listbox = (ListBoxEx)cmPopup.SourceControl;
             int index = listbox.SelectedIndex;
             ListBoxExRow row;
             if (index != -1)
@@ -2500,66 +2500,66 @@ namespace dive
                     switch (_viewMode)
                     {
                         case ViewMode_HomeTimeline:
-                            MenuItem tmp = new MenuItem();
-                            tmp.Text = Language.GetString("Main", "MORE_50");
-                            tmp.Click += delegate(Object sender2, EventArgs args)
+                            MenuItem item = new MenuItem();
+                            item.Text = Language.GetString("Main", "MORE_50");
+                            item.Click += delegate(Object sender2, EventArgs args)
                             {
                                 // ReadMoreHomeTimeLine reads the list's SelectedIndex when the
                                 // item is chosen, so the "more" row must still be selected then.
                                 this.ReadMoreHomeTimeLine(50);
                             };
-                            cmPopup.MenuItems.Add(tmp);
-                            tmp = new MenuItem();
-                            tmp.Text = Language.GetString("Main", "MORE_100");
-                            tmp.Click += delegate(Object sender2, EventArgs args)
+                            cmPopup.MenuItems.Add(item);
+                            item = new MenuItem();
+                            item.Text = Language.GetString("Main", "MORE_100");
+                            item.Click += delegate(Object sender2, EventArgs args)
                             {
                                 this.ReadMoreHomeTimeLine(100);
                             };
-                            cmPopup.MenuItems.Add(tmp);
-                            tmp = new MenuItem();
-                            tmp.Text = Language.GetString("Main", "MORE_150");
-                            tmp.Click += delegate(Object sender2, EventArgs args)
+                            cmPopup.MenuItems.Add(item);
+                            item = new MenuItem();
+                            item.Text = Language.GetString("Main", "MORE_150");
+                            item.Click += delegate(Object sender2, EventArgs args)
                             {
                                 this.ReadMoreHomeTimeLine(150);
                             };
-                            cmPopup.MenuItems.Add(tmp);
-                            tmp = new MenuItem();
-                            tmp.Text = Language.GetString("Main", "MORE_200");
-                            tmp.Click += delegate(Object sender2, EventArgs args)
+                            cmPopup.MenuItems.Add(item);
+                            item = new MenuItem();
+                            item.Text = Language.GetString("Main", "MORE_200");
+                            item.Click += delegate(Object sender2, EventArgs args)
                             {
                                 this.ReadMoreHomeTimeLine(200);
                             };
-                            cmPopup.MenuItems.Add(tmp);
+                            cmPopup.MenuItems.Add(item);
                             break;
                         case ViewMode_Mentions:
-                            tmp = new MenuItem();
-                            tmp.Text = Language.GetString("Main", "MORE_50");
-                            tmp.Click += delegate(Object sender2, EventArgs args)
+                            item = new MenuItem();
+                            item.Text = Language.GetString("Main", "MORE_50");
+                            item.Click += delegate(Object sender2, EventArgs args)
                             {
                                 this.ReadMoreMentions(50);
                             };
-                            cmPopup.MenuItems.Add(tmp);
-                            tmp = new MenuItem();
-                            tmp.Text = Language.GetString("Main", "MORE_100");
-                            tmp.Click += delegate(Object sender2, EventArgs args)
+                            cmPopup.MenuItems.Add(item);
+                            item = new MenuItem();
+                            item.Text = Language.GetString("Main", "MORE_100");
+                            item.Click += delegate(Object sender2, EventArgs args)
                             {
                                 this.ReadMoreMentions(100);
                             };
-                            cmPopup.MenuItems.Add(tmp);
-                            tmp = new MenuItem();
-                            tmp.Text = Language.GetString("Main", "MORE_150");
-                            tmp.Click += delegate(Object sender2, EventArgs args)
+                            cmPopup.MenuItems.Add(item);
+                            item = new MenuItem();
+                            item.Text = Language.GetString("Main", "MORE_150");
+                            item.Click += delegate(Object sender2, EventArgs args)
                             {
                                 this.ReadMoreMentions(150);
                             };
-                            cmPopup.MenuItems.Add(tmp);
-                            tmp = new MenuItem();
-                            tmp.Text = Language.GetString("Main", "MORE_200");
-                            tmp.Click += delegate(Object sender2, EventArgs args)
+                            cmPopup.MenuItems.Add(item);
+                            item = new MenuItem();
+                            item.Text = Language.GetString("Main", "MORE_200");
+                            item.Click += delegate(Object sender2, EventArgs args)
                             {
                                 this.ReadMoreMentions(200);
                             };
-                            cmPopup.MenuItems.Add(tmp);
+                            cmPopup.MenuItems.Add(item);
                             break;
                     }
                 }
@@ -3063,17 +3063,14 @@ namespace dive
                             }));
                         }
                     }
-                    catch (ObjectDisposedException ode)
+                    catch (ObjectDisposedException)
                     {
-                        string ss = ode.Message;
                     }
-                    catch (ThreadAbortException tae)
+                    catch (ThreadAbortException)
                     {
-                        string ss = tae.Message;
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
-                        string ss = ex.Message;
                         MessageBox.Show(Language.GetString("Update", "FAILT_TWEET"));
                     }
                     finally
@@ -3202,7 +3199,6 @@ namespace dive
             int retryCount = 0;
             string res = "";
             string error = "";
-            string fileName = "";
             OAuthHelper oAuthHelper = new OAuthHelper(method, url, request);
             oAuthHelper.Update();
             string parameters = Twitter.JoinParameters(request);
@@ -3278,22 +3274,22 @@ namespace dive
                         {
                             if (e.Response != null)
                             {
-                                res = res + fileName + e.Response.Headers["Status"] + "\n";
+                                res = res + e.Response.Headers["Status"] + "\n";
                             }
                             else
                             {
-                                res = res + fileName + e.Message + "\n";
+                                res = res + e.Message + "\n";
                             }
                             return;
                         }
                         catch (Exception e)
                         {
-                            res = res + fileName + e.Message + "\n";
+                            res = res + e.Message + "\n";
                             return;
                         }
                     }
                 }
-                List<long> FriendList = new List<long>();
+                List<long> friendIds = new List<long>();
 
                 try
                 {
@@ -3356,8 +3352,8 @@ namespace dive
                                         {
                                             // Icons load on their own thread so the reader keeps
                                             // up with the stream. LoadUserImage is told whether
-                                            // the author's id is in FriendList.
-                                            Twitter.LoadUserImage(user, FriendList.Contains(user.Id));
+                                            // the author's id is in friendIds.
+                                            Twitter.LoadUserImage(user, friendIds.Contains(user.Id));
                                             this.Invoke(new FormInvokeControl(delegate()
                                             {
                                                 _listbox[ViewMode_UserStream].Invalidate();
@@ -3365,7 +3361,7 @@ namespace dive
 
                                             if (retweeted_user != null)
                                             {
-                                                Twitter.LoadUserImage(retweeted_user, FriendList.Contains(retweeted_user.Id));
+                                                Twitter.LoadUserImage(retweeted_user, friendIds.Contains(retweeted_user.Id));
                                                 this.Invoke(new FormInvokeControl(delegate()
                                                 {
                                                     _listbox[ViewMode_UserStream].Invalidate();
@@ -3404,11 +3400,11 @@ namespace dive
                                     {
                                         // The friends list is taken from the first such message
                                         // only.
-                                        if (FriendList.Count == 0)
+                                        if (friendIds.Count == 0)
                                         {
                                             foreach (Json.JsonObject jo in jsonObject["friends"].Values)
                                             {
-                                                FriendList.Add(long.Parse(jo.Value));
+                                                friendIds.Add(long.Parse(jo.Value));
                                             }
 
                                         }

@@ -1,19 +1,10 @@
 using System;
-using System.Drawing.Imaging;
-using System.Runtime.InteropServices;
-using System.Security.Cryptography;
 using System.Windows.Forms;
-
-using dive;
-using Json;
 
 namespace dive
 {
 	static class Program
 	{
-		[DllImport("coredll")]
-		private extern static void PostQuitMessage(int exitCode);
-
 		[MTAThread]
         static void Main()
         {
