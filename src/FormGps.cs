@@ -299,7 +299,7 @@ namespace dive
                                             {
                                                 Match m;
                                                 string classname;
-                                                string addredd;
+                                                string address;
                                                 // Newlines are removed first so a div split across
                                                 // lines still matches. Only the first div with class
                                                 // l, g or i is used, and group 2 is its span text.
@@ -308,16 +308,16 @@ namespace dive
                                                     , "\\<div class=\"(l|g|i)\"\\>\\<span\\>([^<]+)\\</span\\>");
                                                 if (m.Success)
                                                 {
-                                                    addredd = m.Groups[2].ToString();
+                                                    address = m.Groups[2].ToString();
                                                     // Link is the address run through ADDRESS_FORMAT,
                                                     // and Select returns that text through Value.
                                                     row = new ListBoxExRowTextTwoRows(
                                                                Language.GetString("GPS", "ADDRESS")
-                                                            ,addredd
+                                                            ,address
                                                             , string.Format
                                                                 ( Language.GetString("GPS"
                                                                 , "ADDRESS_FORMAT")
-                                                                , addredd
+                                                                , address
                                                                 )
                                                             , true
                                                                );

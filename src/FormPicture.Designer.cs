@@ -20,7 +20,7 @@ namespace dive
             this.miDispFit = new System.Windows.Forms.MenuItem();
             this.miDisp100P = new System.Windows.Forms.MenuItem();
             this.menuItem5 = new System.Windows.Forms.MenuItem();
-            this.miOpenBrwoser = new System.Windows.Forms.MenuItem();
+            this.miOpenBrowser = new System.Windows.Forms.MenuItem();
             this.miSavePic = new System.Windows.Forms.MenuItem();
             this.miClose = new System.Windows.Forms.MenuItem();
             this.pbThumbnail = new System.Windows.Forms.PictureBox();
@@ -39,7 +39,7 @@ namespace dive
             this.miPicture.MenuItems.Add(this.miDispFit);
             this.miPicture.MenuItems.Add(this.miDisp100P);
             this.miPicture.MenuItems.Add(this.menuItem5);
-            this.miPicture.MenuItems.Add(this.miOpenBrwoser);
+            this.miPicture.MenuItems.Add(this.miOpenBrowser);
             this.miPicture.MenuItems.Add(this.miSavePic);
             this.miPicture.Text = "画像";
             // 
@@ -57,10 +57,10 @@ namespace dive
             // 
             this.menuItem5.Text = "-";
             // 
-            // miOpenBrwoser
+            // miOpenBrowser
             // 
-            this.miOpenBrwoser.Text = "ブラウザで開く";
-            this.miOpenBrwoser.Click += new System.EventHandler(this.miOpenBrwoser_Click);
+            this.miOpenBrowser.Text = "ブラウザで開く";
+            this.miOpenBrowser.Click += new System.EventHandler(this.miOpenBrowser_Click);
             // 
             // miSavePic
             // 
@@ -116,7 +116,7 @@ namespace dive
             this.Name = "FormPicture";
             this.Text = "Frother";
             this.Load += new System.EventHandler(this.FormPicture_Load);
-            this.Closing += new System.ComponentModel.CancelEventHandler(this.FormTwitpic_Closing);
+            this.Closing += new System.ComponentModel.CancelEventHandler(this.FormPicture_Closing);
             this.Resize += new System.EventHandler(this.FormPicture_Resize);
             this.plThumbnail.ResumeLayout(false);
             this.ResumeLayout(false);
@@ -132,7 +132,7 @@ namespace dive
         private System.Windows.Forms.MenuItem miSavePic;
         private System.Windows.Forms.MenuItem miClose;
         private System.Windows.Forms.Panel plThumbnail;
-        private System.Windows.Forms.MenuItem miOpenBrwoser;
+        private System.Windows.Forms.MenuItem miOpenBrowser;
         private System.Windows.Forms.ProgressBar pbDownload;
     }
 }

@@ -61,7 +61,7 @@ namespace dive
         /// Receives the bytes of the download in progress; it is replaced at the start of each
         /// stage.
         /// </summary>
-        MemoryStream requestData = null;
+        MemoryStream responseData = null;
 
         // パン操作に使用するポインタ位置
         private Point _tapPos;
@@ -95,7 +95,7 @@ namespace dive
             miPicture.Text = Language.GetString("Picture", "PICTURE");
             miDispFit.Text = Language.GetString("Picture", "FIT_SCREEN");
             miDisp100P.Text = Language.GetString("Picture", "100Per");
-            miOpenBrwoser.Text = Language.GetString("Picture", "OPEN_BROWSER");
+            miOpenBrowser.Text = Language.GetString("Picture", "OPEN_BROWSER");
             miSavePic.Text = Language.GetString("Picture", "SAVE_IMAGE");
             miClose.Text = Language.GetString("Word", "CLOSE");
             // The handle exists once the form is built, as on the device, so the loader thread's
@@ -113,7 +113,7 @@ namespace dive
             pbThumbnail.Visible = false;
         }
 
-        private void FormTwitpic_Closing(object sender, CancelEventArgs e)
+        private void FormPicture_Closing(object sender, CancelEventArgs e)
         {
             if (_threadLoadPicturePage != null)
             {
@@ -175,8 +175,6 @@ namespace dive
                     pbThumbnail.SizeMode = PictureBoxSizeMode.Normal;
                     pbThumbnail.Left = (plThumbnail.Width - pbThumbnail.Width) / 2;
                     pbThumbnail.Top = (plThumbnail.Height - pbThumbnail.Height) / 2;
-
-                    pbThumbnail.SizeMode = PictureBoxSizeMode.Normal;
                     // A 32bpp copy: the 24bpp bitmap of a JPEG is not drawn by the box at its own size.
                     pbThumbnail.Image = new Bitmap(_thumbnail);
                 }
@@ -374,7 +372,7 @@ namespace dive
                             // The response is expected to be a JSON array. Only its first element
                             // is read, and addresses are taken only when "result" is "ok". The
                             // "640r" file is used as the full image and "100sh" as the thumbnail.
-                            JsonObject jsonobj = (JsonObject)Json.Json.Parse(result)[0];
+                            JsonObject jsonobj = Json.Json.Parse(result)[0];
                             if( jsonobj["result"] != null ){
                                 if(jsonobj["result"].Value == ("ok")){
                                     _imageUrl = jsonobj["value"]["pics"][0]["pic_files"]["640r"]["img_url"].Value;
@@ -450,7 +448,7 @@ namespace dive
                                 {
                                     // Progress is the number of bytes written so far into the
                                     // stream of the current stage.
-                                    pbDownload.Value = (int)requestData.Length;
+                                    pbDownload.Value = (int)responseData.Length;
                                 }
                                 catch (System.ObjectDisposedException ex) { _message = ex.Message; }
                                 catch (Exception ex) { _message = ex.Message; }
@@ -465,7 +463,7 @@ namespace dive
                                 // The bitmap is decoded from the whole downloaded stream, copied
                                 // into a stream of its own that stays open for the bitmap's life,
                                 // as GDI+ asks. The later stage replaces the earlier picture.
-                                _thumbnail = new Bitmap(new MemoryStream(requestData.ToArray()));
+                                _thumbnail = new Bitmap(new MemoryStream(responseData.ToArray()));
                                 SetFit();
                                 this.BackColor = Color.Gray;
                                 pbThumbnail.Visible = true;
@@ -487,10 +485,10 @@ namespace dive
                             }));
                         };
                         // Each stage gets a fresh stream. The progress and completion callbacks
-                        // read requestData, so they always see the stream of the stage in
+                        // read responseData, so they always see the stream of the stage in
                         // progress.
-                        requestData = new MemoryStream();
-                        _asyncDownload.DataStream = requestData;
+                        responseData = new MemoryStream();
+                        _asyncDownload.DataStream = responseData;
                         _asyncDownload.CallReadingFunctionCount = 5;
 
                         _asyncDownload.BeginDownload();
@@ -500,7 +498,7 @@ namespace dive
                         }
                         _asyncDownload = null;
 
-                        requestData.Close();
+                        responseData.Close();
                     }
                     catch (System.Net.WebException ex) { _message = ex.Message; }
                     catch (System.ObjectDisposedException ex) { _message = ex.Message; }
@@ -529,7 +527,7 @@ namespace dive
                             {
                                 try
                                 {
-                                    pbDownload.Value = (int)requestData.Length;
+                                    pbDownload.Value = (int)responseData.Length;
                                 }
                                 catch (System.ObjectDisposedException ex) { _message = ex.Message; }
                                 catch (Exception ex) { _message = ex.Message; }
@@ -544,7 +542,7 @@ namespace dive
                                 // The thumbnail that this picture replaces is disposed once the
                                 // box shows the new one.
                                 Image previous = _thumbnail;
-                                _thumbnail = new Bitmap(new MemoryStream(requestData.ToArray()));
+                                _thumbnail = new Bitmap(new MemoryStream(responseData.ToArray()));
                                 SetFit();
                                 if (previous != null)
                                 {
@@ -563,8 +561,8 @@ namespace dive
                                 MessageBox.Show(Language.GetString("Picture", "FAILED_LOAD_IMAGE"), "Frother");
                             }));
                         };
-                        requestData = new MemoryStream();
-                        _asyncDownload.DataStream = requestData;
+                        responseData = new MemoryStream();
+                        _asyncDownload.DataStream = responseData;
                         _asyncDownload.CallReadingFunctionCount = 5;
 
                         _asyncDownload.BeginDownload();
@@ -574,7 +572,7 @@ namespace dive
                         }
                         _asyncDownload = null;
 
-                        requestData.Close();
+                        responseData.Close();
                     }
                     catch (System.Net.WebException ex) { _message = ex.Message; }
                     catch (System.ObjectDisposedException ex) { _message = ex.Message; }
@@ -878,11 +876,11 @@ namespace dive
                 using (SaveFileDialog sf = new SaveFileDialog())
                 {
                     // The suggested file name is the last segment of the full image address.
-                    string[] tmp = _imageUrl.Split('/');
+                    string[] urlParts = _imageUrl.Split('/');
                     
                     sf.Filter = "Jpeg files (*.jpg)|*.jpg|Png files (*.png)|*.png|Gif files (*.gif)|*.gif|All files (*.*)|*.*";
                     sf.FilterIndex = 1;
-                    sf.FileName = tmp[tmp.Length - 1];
+                    sf.FileName = urlParts[urlParts.Length - 1];
 
                     if (sf.ShowDialog() == DialogResult.OK)
                     {
@@ -953,7 +951,7 @@ namespace dive
             }
         }
 
-        private void miOpenBrwoser_Click(object sender, EventArgs e)
+        private void miOpenBrowser_Click(object sender, EventArgs e)
         {
             if (string.IsNullOrEmpty(_url) == false)
             {

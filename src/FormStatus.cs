@@ -424,7 +424,7 @@ namespace dive
 
         public void SetDisplay()
 		{
-			List<string> _entities = new List<string>();
+			List<string> entities = new List<string>();
 
 			// A retweet is unwrapped to the post it repeats, and its author becomes the displayed
 			// user. _originalStatus keeps the wrapper because Undo Retweet deletes the wrapper's
@@ -440,9 +440,7 @@ namespace dive
 			// runs off the UI thread so the screen does not wait.
 			if (_user.ScreenImage == null)
 			{
-				ThreadStart thread = null;
-
-                thread = () =>
+				ThreadStart thread = () =>
 				{
 					try
 					{
@@ -522,9 +520,9 @@ namespace dive
 
                 if (!string.IsNullOrEmpty(match.Groups["urllink"].Value))
 				{
-                    if (!_entities.Contains(match.Groups["urllink"].Value))
+                    if (!entities.Contains(match.Groups["urllink"].Value))
                     {
-                        _entities.Add(match.Groups["urllink"].Value);
+                        entities.Add(match.Groups["urllink"].Value);
                     }
 
                     buf = buf.Substring(match.Groups["urllink"].Index + match.Groups["urllink"].Length);
@@ -532,9 +530,9 @@ namespace dive
 
                 if (!string.IsNullOrEmpty(match.Groups["list"].Value))
                 {
-                    if (!_entities.Contains(match.Groups["list"].Value))
+                    if (!entities.Contains(match.Groups["list"].Value))
                     {
-                        _entities.Add(match.Groups["list"].Value);
+                        entities.Add(match.Groups["list"].Value);
                     }
 
                     buf = buf.Substring(match.Groups["list"].Index + match.Groups["list"].Length);
@@ -542,9 +540,9 @@ namespace dive
 
                 if (!string.IsNullOrEmpty(match.Groups["username"].Value))
 				{
-                    if (!_entities.Contains(match.Groups["username"].Value))
+                    if (!entities.Contains(match.Groups["username"].Value))
                     {
-                        _entities.Add(match.Groups["username"].Value);
+                        entities.Add(match.Groups["username"].Value);
                     }
 
                     buf = buf.Substring(match.Groups["username"].Index + match.Groups["username"].Length);
@@ -552,9 +550,9 @@ namespace dive
 
                 if (!string.IsNullOrEmpty(match.Groups["tag"].Value))
 				{
-                    if (!_entities.Contains(match.Groups["tag"].Value))
+                    if (!entities.Contains(match.Groups["tag"].Value))
                     {
-                        _entities.Add(match.Groups["tag"].Value);
+                        entities.Add(match.Groups["tag"].Value);
                     }
 
                     buf = buf.Substring(match.Groups["tag"].Index + match.Groups["tag"].Length);
@@ -564,13 +562,12 @@ namespace dive
             lsStatus.Items.Add(new ListBoxExRowUserTweet( this._status, body ) { Id = "BODY" });
 
             // ハッシュタグのリストを並べ替え
-            _entities.Sort();
-            foreach (string entity in _entities)
+            entities.Sort();
+            foreach (string entity in entities)
             {
-                string link = entity;
                 // The "LINK:" prefix (5 characters) marks rows that get the copy and open menu.
                 // The context menu handlers strip it back off with Substring(5).
-                lsStatus.Items.Add(new ListBoxExRowText("Link:", link, link, true) { Id= "LINK:" + link });
+                lsStatus.Items.Add(new ListBoxExRowText("Link:", entity, entity, true) { Id= "LINK:" + entity });
             }
 
             // Geo Tag

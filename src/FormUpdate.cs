@@ -750,7 +750,7 @@ namespace dive
                     {
                         // Camera capture has its own CAMERA row.
                         pictureDialog.CameraAccess = false; //trueにするとカメラ起動できる
-                        pictureDialog.Owner = (Control)this.Owner;
+                        pictureDialog.Owner = this.Owner;
                         if (pictureDialog.ShowDialog() == DialogResult.OK)
                         {
                             // Only existing files are attached. Adding an image turns the
@@ -842,12 +842,12 @@ namespace dive
                     pattern.Append(@"(?<urllink>((?<url>https?|ftp|news)(:\/\/[-_.!~'()a-zA-Z0-9;\/?:\@&=+\$,%#]+)))");
                     pattern.Append(")");
                     Regex r = new Regex(pattern.ToString());
-                    string tmp = txSend.Text;
+                    string rest = txSend.Text;
                     // Each pass cuts the text just after the found link, so the loop ends when no
                     // link is left. Links that appear more than once are collected only once.
                     while (true)
                     {
-                        System.Text.RegularExpressions.Match m = r.Match(tmp);
+                        System.Text.RegularExpressions.Match m = r.Match(rest);
                         if (!m.Success) break;
                         if (!string.IsNullOrEmpty(m.Groups["urllink"].Value))
                         {
@@ -855,7 +855,7 @@ namespace dive
                             {
                                 urlList.Add(m.Groups["urllink"].Value);
                             }
-                            tmp = tmp.Substring(m.Groups["urllink"].Index + m.Groups["urllink"].Length);
+                            rest = rest.Substring(m.Groups["urllink"].Index + m.Groups["urllink"].Length);
                         }
                     }
 
@@ -911,9 +911,9 @@ namespace dive
                             }
                         }
                         screenNames.Sort();
-                        foreach (string screeName in screenNames)
+                        foreach (string name in screenNames)
                         {
-                            dialog.AddItem(string.Format("@{0}", screeName));
+                            dialog.AddItem(string.Format("@{0}", name));
                         }
                         dialog.ShowDialog();
                         if (!dialog.Cancel)
@@ -934,7 +934,7 @@ namespace dive
                         string[] tags = Conf.Tags.Split(',');
                         foreach (string tag in tags)
                         {
-                            dialog.AddItem(string.Format("{0}", tag));
+                            dialog.AddItem(tag);
                         }
                         dialog.ShowDialog();
                         if (!dialog.Cancel)

@@ -53,7 +53,7 @@ namespace Frother.Tests
                         Ui.Call(viewer, "pbThumbnail_MouseMove", box, new MouseEventArgs(MouseButtons.Left, 0, 10, 10, 0));
                         dragged = box.Left - left;
                         Ui.Answer("Yes");
-                        Ui.Call(viewer, "miOpenBrwoser_Click", null, EventArgs.Empty);
+                        Ui.Call(viewer, "miOpenBrowser_Click", null, EventArgs.Empty);
                         viewer.Close();
                     });
                     Ui.Call(form, "lsStatus_Click", null, EventArgs.Empty);
