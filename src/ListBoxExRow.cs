@@ -174,15 +174,15 @@ namespace dive
 
             // p*(p+1) is 12 for p = 3, i.e. four 3 px gaps around the name line and two info
             // lines. Example: 12 + 14 + 13*2 = 52.
-            int h1 = p * (p + 1) + (int)_drawInfoSize1.Height + (int)_drawInfoSize2.Height * 2;
+            int height = p * (p + 1) + (int)_drawInfoSize1.Height + (int)_drawInfoSize2.Height * 2;
             // The icon plus top and bottom padding sets the floor: a 48 px icon gives 54.
-            if (h1 < p * 2 + Conf.CurrentTheme.IconSize)
+            if (height < p * 2 + Conf.CurrentTheme.IconSize)
             {
                 base.Height = p * 2 + Conf.CurrentTheme.IconSize;
                 return;
             }
 
-            base.Height = h1;
+            base.Height = height;
         }
 
         public override void Draw(System.Drawing.Graphics g, int x, int y, bool tinydraw, bool selected)

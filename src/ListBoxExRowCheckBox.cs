@@ -235,17 +235,17 @@ namespace dive
 
 			if( File.Exists(file) )
 			{
-				StreamReader file1 = File.OpenText(file);
-				string      text1 = file1.ReadToEnd();
-				file1.Close();
+				StreamReader reader = File.OpenText(file);
+				string      text = reader.ReadToEnd();
+				reader.Close();
 
 				// Splitting on both CR and LF turns CRLF into an empty entry, which the blank-line
 				// check then skips.
-				string[] lines =  text1.Split(new char[]{'\r', '\n'});
+				string[] lines =  text.Split(new char[]{'\r', '\n'});
 
 				string    category = "root";
 
-				string k, v, k2;
+				string k, v, key;
 				foreach(string line in lines)
 				{
 					Match    m;
@@ -275,11 +275,11 @@ namespace dive
 
 						// Keys are stored as "category/key". Lines before any header go under
 						// "root", and a repeated key keeps the last value.
-						k2 = string.Format("{0}/{1}",category, k);
-						if( _resource.ContainsKey(k2) )
-							_resource[k2] = v;
+						key = string.Format("{0}/{1}",category, k);
+						if( _resource.ContainsKey(key) )
+							_resource[key] = v;
 						else
-							_resource.Add(k2, v);
+							_resource.Add(key, v);
 					}
 				}
 			}

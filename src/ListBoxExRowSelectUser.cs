@@ -72,7 +72,7 @@ namespace dive
 
         public override void Draw(Graphics g, int x, int y, bool tinydraw, bool selected)
         {
-            Color fanguararundColor = _parent.ForeColor;
+            Color foregroundColor = _parent.ForeColor;
 
             if (_user_image != null)
             {
@@ -96,7 +96,7 @@ namespace dive
             if (_selected) infoLine = "[" + infoLine + "]";
             if (_default) infoLine += " *";
             // The text is centred against the icon: y + (48 - text height) / 2 + 8.
-            using (SolidBrush brush = new SolidBrush(fanguararundColor))
+            using (SolidBrush brush = new SolidBrush(foregroundColor))
                 g.DrawString(infoLine, _textFont, brush, x + _iconSize + _paddingWidth * 2, y + (_iconSize - _fontSize.Height) / 2 + _paddingHeight);
 
             using (Pen pen = new Pen(_parent.LineColor))

@@ -215,9 +215,9 @@ namespace dive {
 
             //ユーザのアイコンを貼る
             if(Conf.CurrentTheme.IconSize != 0 && user.ScreenImage != null) {
-                Rectangle irc = new Rectangle(0, 0, user.ScreenImage.Width, user.ScreenImage.Height);
-                Rectangle ire = new Rectangle(x + _paddingWidth, y + (_paddingHeight), Conf.CurrentTheme.IconSize, Conf.CurrentTheme.IconSize);
-                g.DrawImage(user.ScreenImage, ire, irc, GraphicsUnit.Pixel);
+                Rectangle srcRect = new Rectangle(0, 0, user.ScreenImage.Width, user.ScreenImage.Height);
+                Rectangle destRect = new Rectangle(x + _paddingWidth, y + (_paddingHeight), Conf.CurrentTheme.IconSize, Conf.CurrentTheme.IconSize);
+                g.DrawImage(user.ScreenImage, destRect, srcRect, GraphicsUnit.Pixel);
             }
 
             //罫線

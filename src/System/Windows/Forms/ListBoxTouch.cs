@@ -25,7 +25,6 @@ namespace System.Windows.Forms
 
         private bool _click;
         private bool _dragging;
-        private bool _dragon;
         private bool _onXcrawl;
         private Point _startDrag = new Point();
         private const int MinScrollBarHeight = 30;
@@ -326,15 +325,13 @@ namespace System.Windows.Forms
             _startDrag.X = x;
             _startDrag.Y = y;
 
-            _dragon = true;
-
             this.Invalidate();
             return -1;
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
         {
-            if (!_dragon)
+            if (!_dragging)
                 return;
 
             Double dis = (Math.Sqrt(((_startDrag.X - e.X) * (_startDrag.X - e.X)) + ((_startDrag.Y - e.Y) * (_startDrag.Y - e.Y))));
@@ -343,10 +340,10 @@ namespace System.Windows.Forms
             // so a list shorter than the control stays at 0.
             _scrollTop = _scrollTopLast + (_startDrag.Y - e.Y);
 
-            _rowsHeight = (int)this.RowHeight * Items.Count;
+            _rowsHeight = this.RowHeight * Items.Count;
 
-            if (_scrollTop > (int)(_rowsHeight - (int)Height))
-                _scrollTop = _rowsHeight - (int)Height;
+            if (_scrollTop > _rowsHeight - Height)
+                _scrollTop = _rowsHeight - Height;
 
             if (_scrollTop < 0)
                 _scrollTop = 0;
@@ -357,7 +354,6 @@ namespace System.Windows.Forms
         protected override void OnMouseUp(MouseEventArgs e)
         {
             _dragging = false;
-            _dragon = false;
 
             double dis = (Math.Sqrt(((_startDrag.X - e.X) * (_startDrag.X - e.X)) + ((_startDrag.Y - e.Y) * (_startDrag.Y - e.Y))));
 
