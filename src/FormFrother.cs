@@ -460,7 +460,7 @@ namespace dive
             // left out of the menu.
             if (anotherItem != null)
             {
-                foreach (string str2 in setmenu)
+                foreach (string key in setmenu)
                 {
                     MenuItem item = new MenuItem();
                     MenuItem item2 = null;
@@ -468,22 +468,22 @@ namespace dive
                     {
                         item2 = new MenuItem();
                     }
-                    val = itemname[str2];
+                    val = itemname[key];
                     item.Text = val;
-                    if (itemeventhandler[str2] != null)
+                    if (itemeventhandler[key] != null)
                     {
-                        item.Click += itemeventhandler[str2];
+                        item.Click += itemeventhandler[key];
                     }
-                    if (str2 == "NewTL")
+                    if (key == "NewTL")
                     {
                         this.mnReload = item;
                     }
                     if (!Conf.HideHomebar)
                     {
                         item2.Text = val;
-                        if (itemeventhandler[str2] != null)
+                        if (itemeventhandler[key] != null)
                         {
-                            item2.Click += itemeventhandler[str2];
+                            item2.Click += itemeventhandler[key];
                         }
                     }
                     anotherItem.MenuItems.Add(item);
@@ -1143,9 +1143,9 @@ namespace dive
                             // Favourites page by position at 20 per page, after taking off the
                             // trailing "more" row. Example: 41 rows are 40 favourites plus "more",
                             // so page (40 / 20) + 1 = 3 is requested.
-                            int page = listbox.Items.Count - 1;
-                            int p = (page / 20) + 1;
-                            this._async = Twitter.make_async_favorites(p);
+                            int rows = listbox.Items.Count - 1;
+                            int page = (rows / 20) + 1;
+                            this._async = Twitter.make_async_favorites(page);
                             break;
 						case ViewMode_RetweetedToMe:
 							this._async = Twitter.make_async_retweeted_to_me(0L, max_id, count);
@@ -1422,15 +1422,15 @@ namespace dive
 							this._async = Twitter.make_async_followers(cursor, 0L);
 							break;
 						case ViewMode_Blocking:
-							int ci = 0;
+							int page = 0;
 							try
 							{
-								ci = int.Parse(cursor);
+								page = int.Parse(cursor);
 							}
 							catch
 							{
 							}
-							this._async = Twitter.make_async_blocks_blocking(ci);
+							this._async = Twitter.make_async_blocks_blocking(page);
 							break;
 					}
 				}
@@ -2159,10 +2159,10 @@ namespace dive
                 _listbox[key].Enabled = false;
                 _listbox[key].ScreenUpdating = false;
             }
-            using (FormUpdate fsr = new FormUpdate())
+            using (FormUpdate form = new FormUpdate())
 			{
-				fsr.ShowDialog();
-				fsr.Dispose();
+				form.ShowDialog();
+				form.Dispose();
 				Activate();
             }
 
@@ -2336,9 +2336,9 @@ namespace dive
         /// </summary>
         private void mnEditBookmarks_Click(object sender, EventArgs e)
         {
-            using (FormEditBookmarks fsr = new FormEditBookmarks())
+            using (FormEditBookmarks form = new FormEditBookmarks())
             {
-                fsr.ShowDialog();
+                form.ShowDialog();
                 Activate();
             }
         }
@@ -2348,9 +2348,9 @@ namespace dive
         /// </summary>
         private void mnSearch_Click(object sender, EventArgs e)
         {
-            using (FormSearch fsr = new FormSearch())
+            using (FormSearch form = new FormSearch())
             {
-                fsr.ShowDialog();
+                form.ShowDialog();
                 Activate();
             }
             GC.Collect();
@@ -2381,12 +2381,12 @@ namespace dive
                 switch (listbox.Items[selectedIndex].ToString())
                 {
                     case "dive.ListBoxExRowStatus":
-                        using (FormStatus fsr = new FormStatus())
+                        using (FormStatus form = new FormStatus())
                         {
                             listbox.Enabled = false;
                             listbox.ScreenUpdating = false;
-                            fsr.SetStatus((listbox.Items[selectedIndex] as ListBoxExRowStatus).Status, (listbox.Items[selectedIndex] as ListBoxExRowStatus).Status.User);
-                            fsr.ShowDialog();
+                            form.SetStatus((listbox.Items[selectedIndex] as ListBoxExRowStatus).Status, (listbox.Items[selectedIndex] as ListBoxExRowStatus).Status.User);
+                            form.ShowDialog();
                             listbox.Enabled = true;
                             listbox.ScreenUpdating = true;
                             listbox.Refresh();
@@ -2395,11 +2395,11 @@ namespace dive
                         }
                         break;
                     case "dive.ListBoxExRowList":
-                        using (FormListsTL fut = new FormListsTL())
+                        using (FormListsTL form = new FormListsTL())
                         {
-                            fut.SaveIcons = true;
-                            fut.SetFullNameWithLoad((listbox.Items[selectedIndex] as ListBoxExRowList).Item.FullName);
-                            fut.ShowDialog();
+                            form.SaveIcons = true;
+                            form.SetFullNameWithLoad((listbox.Items[selectedIndex] as ListBoxExRowList).Item.FullName);
+                            form.ShowDialog();
                             Activate();
                         }
                         break;
@@ -2407,10 +2407,10 @@ namespace dive
                         // Blocked users open a profile (FormUser) rather than their timeline.
                         if (viewmode == ViewMode_Blocking)
                         {
-                            using (FormUser fut = new FormUser())
+                            using (FormUser form = new FormUser())
                             {
-                                fut.SetUser(((ListBoxExRowUser)listbox.Items[selectedIndex]).Item);
-                                fut.ShowDialog();
+                                form.SetUser(((ListBoxExRowUser)listbox.Items[selectedIndex]).Item);
+                                form.ShowDialog();
                                 Activate();
                             }
                             break;
@@ -2436,33 +2436,33 @@ namespace dive
                                 break;
 
                             case "List":
-                                using (FormListsTL fut = new FormListsTL())
+                                using (FormListsTL form = new FormListsTL())
                                 {
-                                    fut.SaveIcons = true;
-                                    fut.SetFullNameWithLoad(bm.Value);
-                                    fut.ShowDialog();
+                                    form.SaveIcons = true;
+                                    form.SetFullNameWithLoad(bm.Value);
+                                    form.ShowDialog();
                                     Activate();
                                 }
                                 break;
 
                             case "Status":
-                                using (FormStatus fsr = new FormStatus())
+                                using (FormStatus form = new FormStatus())
                                 {
                                     // bm.Id must parse as a long. The dialog opens only when
                                     // GetStatus returns true.
-                                    if (fsr.GetStatus(long.Parse(bm.Id)))
+                                    if (form.GetStatus(long.Parse(bm.Id)))
                                     {
-                                        fsr.ShowDialog();
+                                        form.ShowDialog();
                                         Activate();
                                     }
                                 }
                                 break;
 
                             case "Search":
-                                using (FormSearch fsr = new FormSearch())
+                                using (FormSearch form = new FormSearch())
                                 {
-                                    fsr.Search(bm.Value);
-                                    fsr.ShowDialog();
+                                    form.Search(bm.Value);
+                                    form.ShowDialog();
                                     Activate();
                                 }
                                 break;
@@ -2756,8 +2756,8 @@ namespace dive
 		{
 			this.ChangeMode(ViewMode_HomeTimeline);
             ListBoxEx listbox = _listbox[ViewMode_HomeTimeline];
-            int selectedIndex = -1;
-            bool find = false;
+            int scrollTop = -1;
+            bool found = false;
 
 			// Scrolls to the rows flagged LastGet by the last fetch. With ReverseView they are the
 			// newest, at the bottom. The view goes to the first flagged row, but never past the
@@ -2772,13 +2772,13 @@ namespace dive
                         ListBoxExRowStatus row = (ListBoxExRowStatus)listbox.Items[i];
 						if (row.LastGet)
 						{
-							selectedIndex = row.Top;
-                            if (selectedIndex > listbox.Items[listbox.Items.Count - 1].Top + listbox.Items[listbox.Items.Count - 1].Height - listbox.Height)
+							scrollTop = row.Top;
+                            if (scrollTop > listbox.Items[listbox.Items.Count - 1].Top + listbox.Items[listbox.Items.Count - 1].Height - listbox.Height)
 							{
-                                selectedIndex = listbox.Items[listbox.Items.Count - 1].Top + listbox.Items[listbox.Items.Count - 1].Height - listbox.Height;
+                                scrollTop = listbox.Items[listbox.Items.Count - 1].Top + listbox.Items[listbox.Items.Count - 1].Height - listbox.Height;
 							}
 
-                            find = true;
+                            found = true;
 							break;
 						}
 					}
@@ -2798,19 +2798,19 @@ namespace dive
 						{
 							break;
 						}
-						selectedIndex = row.Top + row.Height - listbox.Height;						
-                        find = true;
+						scrollTop = row.Top + row.Height - listbox.Height;						
+                        found = true;
 					}
 				}
 			}
-			if (find)
+			if (found)
 			{
                 // A block shorter than the view gives a negative value, so it is held at 0.
-                if (selectedIndex < 0)
+                if (scrollTop < 0)
                 {
-                    selectedIndex = 0;
+                    scrollTop = 0;
                 }
-                listbox.ScrollTop = selectedIndex;
+                listbox.ScrollTop = scrollTop;
                 listbox.Invalidate();
 			}
 			this.btCount.Visible = false;
@@ -2863,10 +2863,10 @@ namespace dive
 		private void miTest_Click(object sender, EventArgs e)
 		{
             Cursor.Current = Cursors.WaitCursor;
-			string tResult = Twitter.test();
+			string reply = Twitter.test();
 			string result = "NG";
 			// OK only when the reply begins with the quoted JSON string "ok", quotes included.
-			if(tResult.StartsWith("\"ok\""))
+			if(reply.StartsWith("\"ok\""))
 			{
 				result = "OK";
 			}
@@ -2941,27 +2941,27 @@ namespace dive
                     }
                     else if (row.ToString().EndsWith("ListBoxExRowBookmark"))
                     {
-                        string str2 = "";
+                        string name = "";
                         switch (((ListBoxExRowBookmark)row).Item.Type)
                         {
                             case "Search":
                                 break;
 
                             case "User":
-                                str2 = ((ListBoxExRowBookmark)row).Item.Value;
+                                name = ((ListBoxExRowBookmark)row).Item.Value;
                                 break;
 
                             case "List":
-                                str2 = ((ListBoxExRowBookmark)row).Item.Value;
+                                name = ((ListBoxExRowBookmark)row).Item.Value;
                                 break;
 
                             case "Status":
-                                str2 = ((ListBoxExRowBookmark)row).Item.User;
+                                name = ((ListBoxExRowBookmark)row).Item.User;
                                 break;
                         }
-                        if (!String.IsNullOrEmpty(str2) && !users.Contains(str2))
+                        if (!String.IsNullOrEmpty(name) && !users.Contains(name))
                         {
-                            users.Add(str2);
+                            users.Add(name);
                         }
                     }
                 }
@@ -2998,22 +2998,19 @@ namespace dive
 
         private void miCut_Click(object sender, EventArgs e)
         {
-            int msg = WM_CUT;
-            Microsoft.WindowsCE.Forms.Message m = Microsoft.WindowsCE.Forms.Message.Create(txTweet.Handle, msg, global::System.IntPtr.Zero, global::System.IntPtr.Zero);
+            Microsoft.WindowsCE.Forms.Message m = Microsoft.WindowsCE.Forms.Message.Create(txTweet.Handle, WM_CUT, global::System.IntPtr.Zero, global::System.IntPtr.Zero);
             Microsoft.WindowsCE.Forms.MessageWindow.SendMessage(ref m);
         }
 
         private void miCopy_Click(object sender, EventArgs e)
         {
-            int msg = WM_COPY;
-            Microsoft.WindowsCE.Forms.Message m = Microsoft.WindowsCE.Forms.Message.Create(txTweet.Handle, msg, global::System.IntPtr.Zero, global::System.IntPtr.Zero);
+            Microsoft.WindowsCE.Forms.Message m = Microsoft.WindowsCE.Forms.Message.Create(txTweet.Handle, WM_COPY, global::System.IntPtr.Zero, global::System.IntPtr.Zero);
             Microsoft.WindowsCE.Forms.MessageWindow.SendMessage(ref m);
         }
 
         private void miPaste_Click(object sender, EventArgs e)
         {
-            int msg = WM_PASTE;
-            Microsoft.WindowsCE.Forms.Message m = Microsoft.WindowsCE.Forms.Message.Create(txTweet.Handle, msg, global::System.IntPtr.Zero, global::System.IntPtr.Zero);
+            Microsoft.WindowsCE.Forms.Message m = Microsoft.WindowsCE.Forms.Message.Create(txTweet.Handle, WM_PASTE, global::System.IntPtr.Zero, global::System.IntPtr.Zero);
             Microsoft.WindowsCE.Forms.MessageWindow.SendMessage(ref m);
         }
 
