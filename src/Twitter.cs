@@ -1454,12 +1454,12 @@ namespace dive
         {
         }
 
-        public static string lists_members_post(string user, string list, string addUser)
+        public static string lists_members_post(string user, string list, string member)
         {
             string method = "POST";
             string target = string.Format("https://api.twitter.com/1/{0}/{1}/members.json", user, list);
             Dictionary<string, string> param = new Dictionary<string, string>();
-            param.Add("id", addUser);
+            param.Add("id", member);
             TwitterAPI(method, target, param, true);
             // Relies on TwitterAPI clearing ErrorMessage on entry, so any text here comes from
             // this request. "OK" otherwise.
@@ -1473,12 +1473,12 @@ namespace dive
             }
         }
 
-        public static string lists_members_delete(string user, string list, string addUser)
+        public static string lists_members_delete(string user, string list, string member)
         {
             string method = "DELETE";
             string target = string.Format("https://api.twitter.com/1/{0}/{1}/members.json", user, list);
             Dictionary<string, string> param = new Dictionary<string, string>();
-            param.Add("id", addUser);
+            param.Add("id", member);
             TwitterAPI(method, target, param, true);
             // Same result rule as lists_members_post.
             if (!string.IsNullOrEmpty(_error_message))
