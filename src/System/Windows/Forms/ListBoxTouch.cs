@@ -172,7 +172,6 @@ namespace System.Windows.Forms
 
         protected override void OnKeyDown(KeyEventArgs e)
         {
-            int scrollTop = 0;
             int selected = 0;
 
             // While key value 131 is held, _onXcrawl stays true, and its key-up does nothing else.
@@ -223,8 +222,7 @@ namespace System.Windows.Forms
                         // row height of 48 and a height of 240, row 5 moves _scrollTop to 48.
                         if (RowHeight * (selected + 1) > (_scrollTop + Height))
                         {
-                            scrollTop = RowHeight * (selected + 1) - Height;
-                            _scrollTop = scrollTop;
+                            _scrollTop = RowHeight * (selected + 1) - Height;
                         }
 
                         Invalidate();
@@ -410,7 +408,7 @@ namespace System.Windows.Forms
             int fontHeight = (int)g.MeasureString("T", this.Font).Height;
             int x = 0;
             int y = 0;
-            int row_height = 0;
+            int firstRowTop = 0;
 
             int top = this._scrollTop;
             int from = 0;
@@ -424,7 +422,7 @@ namespace System.Windows.Forms
 
             // The first row starts partly above the top. For example, _scrollTop 100 and row
             // height 48 give from 2 and an offset of -4.
-            row_height = -(_scrollTop - from * RowHeight);
+            firstRowTop = -(_scrollTop - from * RowHeight);
 
             // clear
             using (SolidBrush brush = new SolidBrush(Color.White))
@@ -439,7 +437,7 @@ namespace System.Windows.Forms
                 {
                     // Inset 2 pixels so neighbouring selections do not touch.
                     using (SolidBrush brush = new SolidBrush(SelectedBackColor))
-                        g.FillRectangle(brush, x + 2, row_height + offset * RowHeight + 2, this.Width - 4, this.RowHeight - 4);
+                        g.FillRectangle(brush, x + 2, firstRowTop + offset * RowHeight + 2, this.Width - 4, this.RowHeight - 4);
                 }
 
                 if (!this.Enabled)
@@ -454,7 +452,7 @@ namespace System.Windows.Forms
 
                 // Centres the text vertically within the row.
                 using (SolidBrush brush = new SolidBrush(color))
-                    g.DrawString(Items[i].ToString(), this.Font, brush, x + PaddingH, row_height + offset * this.RowHeight + (this.RowHeight - fontHeight) / 2);
+                    g.DrawString(Items[i].ToString(), this.Font, brush, x + PaddingH, firstRowTop + offset * this.RowHeight + (this.RowHeight - fontHeight) / 2);
 
                 // Stops a couple of rows past the number that fit, which covers partial rows at
                 // both ends.
