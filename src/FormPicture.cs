@@ -122,6 +122,11 @@ namespace dive
                 _threadLoadPicturePage.Abort();
                 _threadLoadPicturePage.Join();
             }
+            // The request in flight is aborted, so its callbacks do not Invoke on the closed form.
+            if (_asyncDownload != null)
+            {
+                _asyncDownload.Abort();
+            }
             _asyncDownload = null;
             _thumbnail = null;
             Cursor.Current = Cursors.Default;

@@ -58,6 +58,28 @@ namespace Frother.Tests
                     });
                     Ui.Call(form, "lsStatus_Click", null, EventArgs.Empty);
 
+                    // A viewer closed by its window while the picture is held ends its request,
+                    // whose callbacks would otherwise Invoke on the closed viewer when the reply
+                    // arrives. The test host ignores exceptions on other threads, so the ended
+                    // request is what is checked.
+                    AsyncWebRequest held = null;
+                    _standIn.Pause(true);
+                    try
+                    {
+                        Ui.WhenOpen("FormPicture", viewer =>
+                        {
+                            Ui.Until(() => (held = Ui.Field<AsyncWebRequest>(viewer, "_asyncDownload")) != null);
+                            viewer.Close();
+                        });
+                        rows.SelectedIndex = rows.Items.Count - 1;
+                        Ui.Call(form, "lsStatus_Click", null, EventArgs.Empty);
+                    }
+                    finally
+                    {
+                        _standIn.Pause(false);
+                    }
+                    Assert.True(held.IsCompleted);
+
                     // A link to a status that can't be fetched opens no empty status view.
                     string missing = "http://twitter.com/bob/status/999999";
                     rows.Items.Add(new ListBoxExRowText("Link:", missing, missing, true) { Id = "LINK:" + missing });
